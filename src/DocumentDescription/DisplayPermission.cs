@@ -1,7 +1,6 @@
 using System;
 using Fennovan.JalsaVel.Settings;
 using Fennovan.JalsaVel.Interop;
-using Fennovan.JalsaVel.Utility;
 
 namespace Fennovan.JalsaVel.DocumentDescription
 {

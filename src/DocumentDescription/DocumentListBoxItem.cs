@@ -25,7 +25,7 @@ namespace Fennovan.JalsaVel.DocumentDescription
 			// The false argument gives the value stored as LoanRemainingDays, and true gives the
 			// panel text.
 			m_loanRemainingDays = libraryItem.GetLoanExpirationTime(false);
-			BookLinkVisibility = libraryItem.ItemType == LibraryItemType.Book ? Visibility.Visible : Visibility.Hidden;
+			BookLinkVisibility = libraryItem.ItemType == LibraryItemType.BookLink ? Visibility.Visible : Visibility.Hidden;
 
 			if (libraryItem.LoanExpirationDate.HasValue)
 			{

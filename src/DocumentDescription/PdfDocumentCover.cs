@@ -2,7 +2,6 @@ using System;
 using System.Windows.Media.Imaging;
 
 using Fennovan.JalsaVel.Interop;
-using Fennovan.JalsaVel.Util;
 
 namespace Fennovan.JalsaVel.DocumentDescription
 {

@@ -218,12 +218,12 @@ namespace Fennovan.JalsaVel.Pages
 
         private static void SetupUserAgent(string userAgentSuffix)
         {
-            int size = NativeCommandExecutor.GetUserAgentSize();
+            int size = NativeCommandExecutor.Instance.GetUserAgentSize();
             if (size <= 0)
                 return;
 
             StringBuilder userAgentBuilder = new StringBuilder(size + 2);
-            NativeCommandExecutor.GetUserAgent(userAgentBuilder, userAgentBuilder.Capacity);
+            NativeCommandExecutor.Instance.GetUserAgent(userAgentBuilder, userAgentBuilder.Capacity);
 
             if (userAgentBuilder.Length <= 0)
                 return;
@@ -234,7 +234,7 @@ namespace Fennovan.JalsaVel.Pages
             expandedUserAgent.Append(userAgentSuffix);
 
             string expandedUserAgentString = expandedUserAgent.ToString();
-            NativeCommandExecutor.SetUserAgent(expandedUserAgentString, expandedUserAgentString.Length);
+            NativeCommandExecutor.Instance.SetUserAgent(expandedUserAgentString, expandedUserAgentString.Length);
         }
 
         private void SuppressScriptErrors( WebBrowser wb)

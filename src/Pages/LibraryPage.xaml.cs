@@ -13,7 +13,6 @@ using System.Windows.Navigation;
 using Fennovan.JalsaVel.DocumentDescription;
 using Fennovan.JalsaVel.Interop;
 using Fennovan.JalsaVel.NetMessaging;
-using Fennovan.JalsaVel.NetworkACS;
 using Fennovan.JalsaVel.Online;
 using Fennovan.JalsaVel.Reader;
 using Fennovan.JalsaVel.Settings;
@@ -40,6 +39,8 @@ namespace Fennovan.JalsaVel.Pages {
     }
 
     public Window ContainingWindow { get { return (Window)Parent; } }
+
+    public bool IsOnDeleteMode { get { return m_currentMode is DeleteBooksLibraryPageMode; } }
     
     static LibraryPage() {
       s_toggleViewThumbnailButtonImage = AppSettings.GetBitmapFromAssets("bttn_views_toggle_UP.png");
@@ -329,7 +330,7 @@ namespace Fennovan.JalsaVel.Pages {
 
       // Entering delete mode a second time is ignored, so the selection brushes are not switched
       // again.
-      if (m_currentMode is DeleteBooksLibraryPageMode)
+      if (IsOnDeleteMode)
         return;
 
       DoneDeletingPanel.Visibility = Visibility.Visible;

@@ -2,7 +2,6 @@ using System.Windows;
 using Fennovan.JalsaVel.Reader;
 using System.Windows.Controls;
 using Fennovan.JalsaVel.Settings;
-using Fennovan.JalsaVel.Utility;
 using Fennovan.JalsaVel.Controls;
 
 namespace Fennovan.JalsaVel.Pages

@@ -1,5 +1,4 @@
 using Fennovan.JalsaVel.Interop;
-using Fennovan.JalsaVel.Interop.RightsManagement;
 using Fennovan.JalsaVel.SyncAndAnalytics;
 using System.Collections.Generic;
 using System.IO;

@@ -1,8 +1,6 @@
 using System;
 using Fennovan.JalsaVel.Pages;
-using Fennovan.Common;
 
-using Fennovan.JalsaVel.Viewer;
 using Fennovan.JalsaVel.ViewModels;
 using Fennovan.JalsaVel.DocumentDescription;
 using System.Windows;

@@ -70,7 +70,7 @@ namespace Fennovan.JalsaVel.Reader
             var locator = (ViewModelLocator)App.Instance.FindResource("viewModelLocator");
             // With no acquisition type set, for example when content arrives outside FulfillFile,
             // the book is recorded as sideloaded.
-            m_lastFulfilledLibraryItem = locator.LibraryViewModel.AddNewBook(uri, fileInfo, m_acquistionMethodType != null ? (AcquisitionMethodType)m_acquistionMethodType : AcquisitionMethodType.AcquisitionMethodTypeSideloaded, true);
+            m_lastFulfilledLibraryItem = locator.LibraryViewModel.AddNewBook(uri, fileInfo, m_acquistionMethodType != null ? (AcquisitionMethodType)m_acquistionMethodType : AcquisitionMethodType.Sideload, true);
         }
 
         private void LibraryLoaded(System.IntPtr library)

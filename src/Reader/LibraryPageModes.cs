@@ -1,10 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
-using Fennovan.JalsaVel.Garfield;
 using Fennovan.JalsaVel.Pages;
-using Fennovan.JalsaVel.Viewer;
 using Fennovan.JalsaVel.ViewModels;
-using Fennovan.Common;
 
 namespace Fennovan.JalsaVel.Reader
 {

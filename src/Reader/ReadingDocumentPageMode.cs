@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Fennovan.JalsaVel.Interop;
-using Fennovan.JalsaVel.Viewer;
 using Fennovan.JalsaVel.ViewModels;
 using System.Linq;
 

@@ -39,14 +39,14 @@ namespace Fennovan.JalsaVel.Reader
             m_document = document;
             m_documentPage = documentPage;
             // A replacement manager inherits the last user choice; only the first one reads the
-            // persisted setting, falling back to FitTextWidth when none is stored.
+            // persisted setting, falling back to FitToWidth when none is stored.
             if (previousZoomManager != null)
             {
                 LastSelectedZoomMode = previousZoomManager.LastSelectedZoomMode;
             }
             else
             {
-                LastSelectedZoomMode = (PersistentSettings.Instance.LastZoomMode != null) ? (ZoomModes)PersistentSettings.Instance.LastZoomMode : ZoomModes.FitTextWidth;
+                LastSelectedZoomMode = (PersistentSettings.Instance.LastZoomMode != null) ? (ZoomModes)PersistentSettings.Instance.LastZoomMode : ZoomModes.FitToWidth;
             }
             ZoomMode = InitializeZoomMode();
             UpdateZoomModeIndicator(previousZoomManager);

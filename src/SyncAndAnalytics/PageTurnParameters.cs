@@ -1,7 +1,5 @@
 using System.Windows.Controls;
-using Fennovan.JalsaVel.Annotations;
 using Fennovan.JalsaVel.DocumentDescription;
-using Fennovan.JalsaVel.Logging;
 using Fennovan.JalsaVel.Settings;
 using Fennovan.JalsaVel.ViewModels;
 using Newtonsoft.Json;

@@ -767,7 +767,7 @@ namespace Fennovan.JalsaVel.ViewModels
             // record analytics event
             try
             {
-                HighlightAnalyticsEvent hail = new HighlightAnalyticsEvent(HighlightEventType.AnnotationDelete, ann, Document, m_libraryItem);
+                HighlightAnalyticsEvent hail = new HighlightAnalyticsEvent(HighlightEventType.Delete, ann, Document, m_libraryItem);
                 JalsaVel.SyncAndAnalytics.AnalyticsEngine.Instance.AddAnalyticsEvent(hail);
             }
             catch (Exception)
@@ -1021,7 +1021,7 @@ namespace Fennovan.JalsaVel.ViewModels
             // record analytics event
             try
             {
-                HighlightAnalyticsEvent hail = new HighlightAnalyticsEvent(HighlightEventType.AnnotationAdd, newAnnotation, Document, m_libraryItem);
+                HighlightAnalyticsEvent hail = new HighlightAnalyticsEvent(HighlightEventType.Add, newAnnotation, Document, m_libraryItem);
                 JalsaVel.SyncAndAnalytics.AnalyticsEngine.Instance.AddAnalyticsEvent(hail);
             }
             catch (Exception)
@@ -1685,7 +1685,7 @@ namespace Fennovan.JalsaVel.ViewModels
         {
             try
             {
-                HighlightAnalyticsEvent hail = new HighlightAnalyticsEvent(HighlightEventType.AnnotationUpdate, updatedAnnotation, Document, m_libraryItem);
+                HighlightAnalyticsEvent hail = new HighlightAnalyticsEvent(HighlightEventType.Update, updatedAnnotation, Document, m_libraryItem);
                 JalsaVel.SyncAndAnalytics.AnalyticsEngine.Instance.AddAnalyticsEvent(hail);
             }
             catch (Exception)
