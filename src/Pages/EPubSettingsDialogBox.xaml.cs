@@ -5,6 +5,7 @@ using System.Windows.Media.Animation;
 using Fennovan.JalsaVel.Controls;
 using Fennovan.JalsaVel.Reader;
 using Fennovan.JalsaVel.Settings;
+using TextAlignment = Fennovan.JalsaVel.Settings.TextAlignment;
 
 namespace Fennovan.JalsaVel.Pages
 {
