@@ -135,7 +135,7 @@ namespace Fennovan.JalsaVel.Pages
                 tabs.Add(new RegularSettingTab(SyncTab));
             }
 
-            if (!String.IsNullOrEmpty("MessageServerUrl"))
+            if (!String.IsNullOrEmpty(App.GetString("MessageServerUrl")))
             {
                 TabList.Items.Add(App.GetString("UpdateTab"));
                 tabs.Add(new RegularSettingTab(UpdatesTab));
