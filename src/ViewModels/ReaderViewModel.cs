@@ -692,7 +692,8 @@ namespace Fennovan.JalsaVel.ViewModels
             string text = Document.GetText(m_selectedText.Range);
 
             // Remove the permissions first, and then check for them, so we don't have any hanging dialogs.
-            m_permissionSet.ConsumePermission(PermissionType.Excerpt);
+            if (m_permissionSet != null)
+                m_permissionSet.ConsumePermission(PermissionType.Excerpt);
             RefreshPermissions();
 
             DefineDialogBox dialog = new DefineDialogBox(text)
@@ -726,7 +727,8 @@ namespace Fennovan.JalsaVel.ViewModels
             Clipboard.SetData(DataFormats.Text, text);
 
             // Update available permissions
-            m_permissionSet.ConsumePermission(PermissionType.Excerpt);
+            if (m_permissionSet != null)
+                m_permissionSet.ConsumePermission(PermissionType.Excerpt);
             RefreshPermissions();
         }
 
@@ -1392,7 +1394,9 @@ namespace Fennovan.JalsaVel.ViewModels
 
         private void NavigateToRangeDone(Object rangeObj)
         {
-            OnPropertyChanged("CurrentPage");
+            OnPropertyChanged("CurrentHumanReadablePageText");
+            OnPropertyChanged("LocationText");
+            OnPropertyChanged("PercentageText");
         }
 
         /// <summary>
