@@ -8,7 +8,5 @@ namespace Fennovan.JalsaVel.Controls
         void NewDialogOpened();
 
         void DialogClosed();
-
-        bool AreThereActiveDialogs();
     }
 }
