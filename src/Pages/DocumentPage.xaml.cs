@@ -67,10 +67,13 @@ namespace Fennovan.JalsaVel.Pages
 
         public DocumentPage()
         {
-            DataContext = ((ViewModelLocator)Application.Current.FindResource("viewModelLocator")).ReaderViewModel;
             InitializeComponent();
 
-            ViewModel.DocumentPage = this;
+            // The view model knows the page before the bindings start asking its commands whether
+            // they can run (the note commands read the selected note from the page).
+            ReaderViewModel viewModel = ((ViewModelLocator)Application.Current.FindResource("viewModelLocator")).ReaderViewModel;
+            viewModel.DocumentPage = this;
+            DataContext = viewModel;
 
             m_readingMode = new ReadingDocumentPageMode(ViewModel, PageImage);
             m_drawingMode = new DrawingDocumentPageMode(DrawSurface, this, ViewModel);
