@@ -201,6 +201,8 @@ namespace Fennovan.JalsaVel.Pages
                 EndReading();
             }
             SetReadingMode();
+            // The last book's drawing goes; the new book's page loads its own when it is shown.
+            DrawSurface.Children.Clear();
 
             bool opened = ViewModel.CreateDocument(libraryItem);
             if (opened)
