@@ -192,7 +192,7 @@ namespace Fennovan.JalsaVel.DocumentDescription
 				new XElement(DocumentXmlNamespaces.AnnotationsNamespace + "publication",
 					new XElement(DocumentXmlNamespaces.DublinCodeNamespace + "title", ""),
 					new XElement(DocumentXmlNamespaces.DublinCodeNamespace + "creator", ""),
-					new XElement(DocumentXmlNamespaces.DublinCodeNamespace + "publishier", ""),
+					new XElement(DocumentXmlNamespaces.DublinCodeNamespace + "publisher", ""),
 					new XElement(DocumentXmlNamespaces.DublinCodeNamespace + "identifier", "")));
             m_annotations.ForEach(a => root.Add(a.GetXElement()));
 

@@ -65,8 +65,8 @@ namespace Fennovan.JalsaVel.DocumentDescription
 
         public bool MatchExtension(string filename)
         {
-            // Matching is an ordinal, case-sensitive suffix test on the whole filename.
-            return filename.EndsWith(m_extension);
+            // Matching is an ordinal, case-insensitive suffix test on the whole filename.
+            return filename.EndsWith(m_extension, System.StringComparison.OrdinalIgnoreCase);
         }
 
         public bool MatchMimeType(string contentType)

@@ -23,13 +23,13 @@ namespace Fennovan.JalsaVel.DocumentDescription
         {
             NativeCommandExecutor.Instance.NavigateToPagePosition(Document, Renderer, pageNum);
             Size naturalSize = NativeCommandExecutor.Instance.GetNaturalSize(Renderer).Size;
-            double widthDiff = PrintableAreaWidth - naturalSize.Width;
-            double heightDiff = PrintableAreaHeight - naturalSize.Height;
+            double widthRatio = PrintableAreaWidth / naturalSize.Width;
+            double heightRatio = PrintableAreaHeight / naturalSize.Height;
             double scale;
-            // The axis with the smaller margin is the one that limits the fit; for example in a
-            // 600 by 800 area a 500 by 600 page has margins of 100 and 200, so the scale is
+            // The axis with the smaller ratio is the one that limits the fit; for example in a
+            // 600 by 800 area a 500 by 600 page has ratios of 1.2 and 1.33, so the scale is
             // 600/500, which is 1.2.
-            if (widthDiff < heightDiff)
+            if (widthRatio < heightRatio)
             {
                 scale = PrintableAreaWidth / naturalSize.Width;
             }

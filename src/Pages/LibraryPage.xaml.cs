@@ -659,10 +659,10 @@ namespace Fennovan.JalsaVel.Pages {
 
     public void UpdateBookOrder(DocumentDescription.DocumentLibraryOrder oldOrder, DocumentDescription.DocumentLibraryOrder newOrder, Boolean updateOrderComboBox) {
       // The menu checkmarks are always updated. The combo box is updated only when the change did
-      // not come from the combo box itself.
+      // not come from the combo box itself and it does not already show the order.
       m_sortByMenuItems[(int)oldOrder].IsChecked = false;
       m_sortByMenuItems[(int)newOrder].IsChecked = true;
-      if (updateOrderComboBox) {
+      if (updateOrderComboBox && OrderComboBox.SelectedIndex != (int)newOrder) {
         // Setting SelectedIndex raises OnDocumentOrderChanged. The flag makes that handler swallow
         // exactly one event, so a sort that came from the menu is not switched and saved a second
         // time by the combo box.

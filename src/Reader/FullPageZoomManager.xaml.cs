@@ -158,14 +158,14 @@ namespace Fennovan.JalsaVel.Reader
              // Get the natural size of the image
             Size naturalSize = m_document.GetCurrentNaturalSize();
             
-            // Determine which scroller is longer
-            double widthDelta = m_documentPage.ImageDrawingAreaSize.Width - naturalSize.Width;
-            // The smaller delta marks the tighter dimension, and scaling to it keeps the whole
+            // Determine which dimension is tighter
+            double widthRatio = m_documentPage.ImageDrawingAreaSize.Width / naturalSize.Width;
+            // The smaller ratio marks the tighter dimension, and scaling to it keeps the whole
             // page visible.
-            double heightDelta = m_documentPage.ImageDrawingAreaSize.Height - naturalSize.Height;
+            double heightRatio = m_documentPage.ImageDrawingAreaSize.Height / naturalSize.Height;
 
             // Set the zoom factor accordingly
-            if (widthDelta < heightDelta)
+            if (widthRatio < heightRatio)
             {
                 m_zoomFactor = m_documentPage.ImageDrawingAreaSize.Width / naturalSize.Width;
             }
