@@ -90,6 +90,7 @@ namespace Fennovan.JalsaVel.DocumentDescription
                 if (answer == null)
                 {
                     NativeCommandExecutor.Instance.DisposeDocument(document);
+                    Password = null;
                     Result = loadError == DocLoadError.BadFile ? DocLoadResult.LoadError : DocLoadResult.LockedFile;
                     return IntPtr.Zero;
                 }

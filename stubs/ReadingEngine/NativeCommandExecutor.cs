@@ -768,7 +768,7 @@ namespace Fennovan.JalsaVel.Interop
             {
                 return;
             }
-            if (CheckPdfUserPassword(book.Security, password ?? string.Empty))
+            if (CheckPdfPassword(book.Security, password ?? string.Empty))
             {
                 book.Error = string.Empty;
                 ReadPdfInfo(book, File.ReadAllBytes(book.FilePath));
@@ -1633,12 +1633,18 @@ namespace Fennovan.JalsaVel.Interop
             }
             PdfSecurity security = new PdfSecurity();
             Match revision = Regex.Match(dictionary, @"/R\s+(\d+)");
+            // The crypt filter's /Length may come first and counts bytes rather than bits.
             Match length = Regex.Match(dictionary, @"/Length\s+(\d+)");
             Match permissions = Regex.Match(dictionary, @"/P\s+(-?\d+)");
             security.Revision = revision.Success ? int.Parse(revision.Groups[1].Value, CultureInfo.InvariantCulture) : 2;
             if (length.Success)
             {
-                security.KeyLength = int.Parse(length.Groups[1].Value, CultureInfo.InvariantCulture);
+                int value = int.Parse(length.Groups[1].Value, CultureInfo.InvariantCulture);
+                security.KeyLength = value < 40 ? value * 8 : value;
+            }
+            if (security.Revision == 4)
+            {
+                security.KeyLength = 128;
             }
             security.Permissions = permissions.Success ? (int)long.Parse(permissions.Groups[1].Value, CultureInfo.InvariantCulture) : 0;
             security.Owner = ReadPdfBytes(dictionary, "O", true);
@@ -1661,6 +1667,63 @@ namespace Fennovan.JalsaVel.Interop
             0x28, 0xBF, 0x4E, 0x5E, 0x4E, 0x75, 0x8A, 0x41, 0x64, 0x00, 0x4E, 0x56, 0xFF, 0xFA, 0x01, 0x08,
             0x2E, 0x2E, 0x00, 0xB6, 0xD0, 0x68, 0x3E, 0x80, 0x2F, 0x0C, 0xA9, 0xFE, 0x64, 0x53, 0x69, 0x7A
         };
+
+        /// <summary>
+        /// The standard security handler's check of a password: the user password, or the owner
+        /// password, which opens the document too.
+        /// </summary>
+        private static bool CheckPdfPassword(PdfSecurity security, string password)
+        {
+            return CheckPdfUserPassword(security, password) || CheckPdfOwnerPassword(security, password);
+        }
+
+        private static bool CheckPdfOwnerPassword(PdfSecurity security, string password)
+        {
+            if (security.Revision >= 5)
+            {
+                byte[] passwordBytes = Encoding.UTF8.GetBytes(password).Take(127).ToArray();
+                if (security.Owner.Length < 48 || security.User.Length < 48)
+                {
+                    return false;
+                }
+                byte[] salt = security.Owner.Skip(32).Take(8).ToArray();
+                byte[] userKey = security.User.Take(48).ToArray();
+                byte[] hash = security.Revision == 5
+                    ? Sha256(passwordBytes.Concat(salt).Concat(userKey).ToArray())
+                    : HashRevision6(passwordBytes, salt, userKey);
+                return hash.Take(32).SequenceEqual(security.Owner.Take(32));
+            }
+
+            // The owner password's key decrypts the owner entry to the user password.
+            byte[] padded = Encoding.GetEncoding(28591).GetBytes(password).Concat(s_passwordPadding).Take(32).ToArray();
+            int keyLength = security.Revision == 2 ? 5 : Math.Max(5, Math.Min(16, security.KeyLength / 8));
+            byte[] key;
+            using (MD5 md5 = MD5.Create())
+            {
+                key = md5.ComputeHash(padded);
+                if (security.Revision >= 3)
+                {
+                    for (int i = 0; i < 50; i++)
+                    {
+                        key = md5.ComputeHash(key);
+                    }
+                }
+            }
+            key = key.Take(keyLength).ToArray();
+            byte[] userPassword = security.Owner.Take(32).ToArray();
+            if (security.Revision == 2)
+            {
+                userPassword = Rc4(key, userPassword);
+            }
+            else
+            {
+                for (int i = 19; i >= 0; i--)
+                {
+                    userPassword = Rc4(key.Select(b => (byte)(b ^ i)).ToArray(), userPassword);
+                }
+            }
+            return CheckPdfUserPassword(security, Encoding.GetEncoding(28591).GetString(userPassword));
+        }
 
         /// <summary>
         /// The standard security handler's check of a user password (revisions 2 to 6).
