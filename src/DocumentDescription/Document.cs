@@ -280,7 +280,12 @@ namespace Fennovan.JalsaVel.DocumentDescription
             int pixelWidth = Math.Max(1, (int)width);
             int pixelHeight = Math.Max(1, (int)height);
             NativeCommandExecutor.Instance.SetViewport(m_renderer, pixelWidth, pixelHeight);
-            m_bitmap = new WriteableBitmap(pixelWidth, pixelHeight, 96, 96, PixelFormats.Bgr32, null);
+            // The bitmap of the same size is rendered into again, so the image shown stays the same
+            // object.
+            if (m_bitmap == null || m_bitmap.PixelWidth != pixelWidth || m_bitmap.PixelHeight != pixelHeight)
+            {
+                m_bitmap = new WriteableBitmap(pixelWidth, pixelHeight, 96, 96, PixelFormats.Bgr32, null);
+            }
             m_renderedSize = new Size(pixelWidth, pixelHeight);
             Render();
 

@@ -81,6 +81,7 @@ namespace Fennovan.JalsaVel.Interop
 
         private const int c_errorInsufficientBuffer = unchecked((int)0x8007007A);
         private const int c_errorInvalidHandle = unchecked((int)0x80070006);
+        private const int c_errorPointer = unchecked((int)0x80004003);
 
         // An EPUB screen is a grid of this many lines of this many characters.
         private const int c_columnsPerScreen = 60;
@@ -360,6 +361,15 @@ namespace Fennovan.JalsaVel.Interop
 
         private LocationObject GetLocation(IntPtr location)
         {
+            return Get<LocationObject>(location);
+        }
+
+        private LocationObject GetLocation(Location location)
+        {
+            if (location == null)
+            {
+                throw new COMException("No location was given.", c_errorPointer);
+            }
             return Get<LocationObject>(location);
         }
 
