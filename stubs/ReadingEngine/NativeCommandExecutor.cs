@@ -752,6 +752,10 @@ namespace Fennovan.JalsaVel.Interop
             {
                 book.Error = "E_IO_ACCESS_DENIED";
             }
+            catch (Exception e) when (e is InvalidDataException || e is FormatException || e is OverflowException || e is XmlException)
+            {
+                book.Error = "E_FILE_CORRUPT";
+            }
             return AddHandle(book);
         }
 
