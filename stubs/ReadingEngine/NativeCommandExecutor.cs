@@ -2146,7 +2146,7 @@ namespace Fennovan.JalsaVel.Interop
                 int first = spine == from.Spine ? Math.Min(from.Offset, itemText.Length) : 0;
                 int last = spine == to.Spine ? Math.Min(to.Offset, itemText.Length) : itemText.Length;
                 int index = last - first >= text.Length
-                    ? itemText.IndexOf(text, first, last - first, StringComparison.CurrentCultureIgnoreCase)
+                    ? itemText.IndexOf(text, first, last - first, StringComparison.OrdinalIgnoreCase)
                     : -1;
                 if (index >= 0)
                 {
