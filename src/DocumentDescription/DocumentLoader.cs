@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.CompilerServices;
 using System.Text;
 using Fennovan.JalsaVel.Interop;
 using Fennovan.JalsaVel.Pages;
@@ -122,10 +121,8 @@ namespace Fennovan.JalsaVel.DocumentDescription
         }
 
         /// <summary>
-        /// Null when the user cancels. Kept apart from Load so that loading needs no window
-        /// classes unless it asks.
+        /// Null when the user cancels.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static DocumentPassword AskForPassword()
         {
             PasswordDialogBox dialog = new PasswordDialogBox();
@@ -135,7 +132,6 @@ namespace Fennovan.JalsaVel.DocumentDescription
         /// <summary>
         /// Null when the user cancels.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static DocumentPassword AskForPassHash()
         {
             PassHashDialogBox dialog = new PassHashDialogBox();
