@@ -1,4 +1,3 @@
-using System.Windows.Media;
 using Fennovan.JalsaVel.Pages;
 using Fennovan.JalsaVel.Settings;
 
@@ -6,7 +5,7 @@ namespace Fennovan.JalsaVel.Controls
 {
     /// <summary>
     /// Base of the book settings dialogs: it holds the open book's settings and its page, and
-    /// applies night mode to the page.
+    /// hands night mode to the book's settings.
     /// </summary>
     public class SettingsDialogBox : ReaderDialog
     {
@@ -20,9 +19,8 @@ namespace Fennovan.JalsaVel.Controls
         }
 
         /// <summary>
-        /// Keeps the choice in the user settings (the caller saves them) and gives the page the
-        /// background the reading characteristics use: black at night, the user's colour
-        /// otherwise. A null choice changes nothing.
+        /// Hands the choice to the book's settings, which keep it in the user settings (the caller
+        /// saves them) and apply it to the open book. A null choice changes nothing.
         /// </summary>
         protected virtual void ChangeNightMode(bool? nightModeOn)
         {
@@ -30,8 +28,7 @@ namespace Fennovan.JalsaVel.Controls
             {
                 return;
             }
-            UserSettings.Instance.NightModeSetting.Setting = nightModeOn.Value;
-            m_documentPage.SetScrollViewerBackground(nightModeOn.Value ? Brushes.Black : new SolidColorBrush(UserSettings.Instance.BackgroundColorSetting.Color));
+            m_documentSettings.ChangeNightMode(nightModeOn.Value);
         }
     }
 }
