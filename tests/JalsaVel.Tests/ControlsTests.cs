@@ -40,5 +40,20 @@ namespace Fennovan.JalsaVel.Tests
             Assert.False(notes.IsActive);
             Assert.Null(controller.CurrentActiveItemIndex);
         }
+
+        [Fact]
+        public void DialogServiceCountsOpenDialogsUntilTheLastOneCloses()
+        {
+            // As a confirmation opened over the settings dialog: a later launch's argument waits
+            // until both are closed.
+            DialogService service = new DialogService();
+            service.NewDialogOpened();
+            service.NewDialogOpened();
+
+            service.DialogClosed();
+            Assert.True(service.AreThereActiveDialogs());
+            service.DialogClosed();
+            Assert.False(service.AreThereActiveDialogs());
+        }
     }
 }
