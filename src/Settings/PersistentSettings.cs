@@ -73,8 +73,8 @@ namespace Fennovan.JalsaVel.Settings
 
         public bool SyncEnabled
         {
-            get { lock (m_config) { return ConfigurationSettingsUtil.GetBoolSettingValue(m_config, c_syncEnabledName); } }
-            set { lock (m_config) { ConfigurationSettingsUtil.SaveSetting(m_config, c_syncEnabledName, value); } }
+            get { lock (m_mainWindowSettings) { return ConfigurationSettingsUtil.GetBoolSettingValue(m_config, c_syncEnabledName); } }
+            set { lock (m_mainWindowSettings) { ConfigurationSettingsUtil.SaveSetting(m_config, c_syncEnabledName, value); } }
         }
 
         public string PrimaryUserId
@@ -85,50 +85,50 @@ namespace Fennovan.JalsaVel.Settings
 
         public DateTime? LastServerMessageCheck
         {
-            get { lock (m_config) { return m_lastServerMessageCheck.Read(); } }
-            set { lock (m_config) { m_lastServerMessageCheck.Write(value); } }
+            get { lock (m_mainWindowSettings) { return m_lastServerMessageCheck.Read(); } }
+            set { lock (m_mainWindowSettings) { m_lastServerMessageCheck.Write(value); } }
         }
 
         public long? LastServerMessageTimestamp
         {
-            get { lock (m_config) { return m_lastServerMessageTimestamp.Read(); } }
-            set { lock (m_config) { m_lastServerMessageTimestamp.Write(value); } }
+            get { lock (m_mainWindowSettings) { return m_lastServerMessageTimestamp.Read(); } }
+            set { lock (m_mainWindowSettings) { m_lastServerMessageTimestamp.Write(value); } }
         }
 
         public byte[] AnalyticsPublicKey
         {
-            get { lock (m_config) { return m_analyticsPublicKey.Read(); } }
-            set { lock (m_config) { m_analyticsPublicKey.Write(value); } }
+            get { lock (m_mainWindowSettings) { return m_analyticsPublicKey.Read(); } }
+            set { lock (m_mainWindowSettings) { m_analyticsPublicKey.Write(value); } }
         }
 
         public DateTime? AnalyticsPublicKeyRetrievalDate
         {
-            get { lock (m_config) { return m_analyticsPublicKeyRetrievalDate.Read(); } }
-            set { lock (m_config) { m_analyticsPublicKeyRetrievalDate.Write(value); } }
+            get { lock (m_mainWindowSettings) { return m_analyticsPublicKeyRetrievalDate.Read(); } }
+            set { lock (m_mainWindowSettings) { m_analyticsPublicKeyRetrievalDate.Write(value); } }
         }
 
         public string AnalyticsAccessUserId
         {
-            get { lock (m_config) { return m_analyticsAccessUserId.Read(); } }
-            set { lock (m_config) { m_analyticsAccessUserId.Write(value); } }
+            get { lock (m_mainWindowSettings) { return m_analyticsAccessUserId.Read(); } }
+            set { lock (m_mainWindowSettings) { m_analyticsAccessUserId.Write(value); } }
         }
 
         public string AnalyticsAccessHmac
         {
-            get { lock (m_config) { return m_analyticsAccessHmac.Read(); } }
-            set { lock (m_config) { m_analyticsAccessHmac.Write(value); } }
+            get { lock (m_mainWindowSettings) { return m_analyticsAccessHmac.Read(); } }
+            set { lock (m_mainWindowSettings) { m_analyticsAccessHmac.Write(value); } }
         }
 
         public string AnalyticsRefreshToken
         {
-            get { lock (m_config) { return m_analyticsRefreshToken.Read(); } }
-            set { lock (m_config) { m_analyticsRefreshToken.Write(value); } }
+            get { lock (m_mainWindowSettings) { return m_analyticsRefreshToken.Read(); } }
+            set { lock (m_mainWindowSettings) { m_analyticsRefreshToken.Write(value); } }
         }
 
         public string AnalyticsAccessLoginExpiration
         {
-            get { lock (m_config) { return m_analyticsAccessLoginExpiration.Read(); } }
-            set { lock (m_config) { m_analyticsAccessLoginExpiration.Write(value); } }
+            get { lock (m_mainWindowSettings) { return m_analyticsAccessLoginExpiration.Read(); } }
+            set { lock (m_mainWindowSettings) { m_analyticsAccessLoginExpiration.Write(value); } }
         }
 
         public int AnalyticsServerIndex
@@ -176,10 +176,14 @@ namespace Fennovan.JalsaVel.Settings
 
         public bool AdvancedSettingsActive
         {
-            get { lock (m_config) { return ConfigurationSettingsUtil.GetBoolSettingValue(m_config, c_advancedSettingsActiveName); } }
-            set { lock (m_config) { ConfigurationSettingsUtil.SaveSetting(m_config, c_advancedSettingsActiveName, value); } }
+            get { lock (m_mainWindowSettings) { return ConfigurationSettingsUtil.GetBoolSettingValue(m_config, c_advancedSettingsActiveName); } }
+            set { lock (m_mainWindowSettings) { ConfigurationSettingsUtil.SaveSetting(m_config, c_advancedSettingsActiveName, value); } }
         }
 
+        /// <summary>
+        /// Every access to the configuration locks the MainWindowSettings object, which locks
+        /// itself while it writes the same configuration from the UI and display-change threads.
+        /// </summary>
         private PersistentSettings(Configuration config)
         {
             m_config = config;
@@ -196,7 +200,7 @@ namespace Fennovan.JalsaVel.Settings
 
         private string GetString(string settingName)
         {
-            lock (m_config)
+            lock (m_mainWindowSettings)
             {
                 return ConfigurationSettingsUtil.GetStringSettingValue(m_config, settingName);
             }
@@ -215,7 +219,7 @@ namespace Fennovan.JalsaVel.Settings
 
         private void SaveString(string settingName, string settingValue)
         {
-            lock (m_config)
+            lock (m_mainWindowSettings)
             {
                 ConfigurationSettingsUtil.SaveSetting(m_config, settingName, settingValue);
             }
