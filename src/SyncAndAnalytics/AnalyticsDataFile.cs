@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -190,11 +191,11 @@ namespace Fennovan.JalsaVel.SyncAndAnalytics
         }
 
         /// <summary>
-        /// POSTs the batch to url as a form (CloudService.GenerateCloudRequest): userId, expiration
-        /// and hmac in clear for the session check, then the UTF-8 JSON batch encrypted with a new
-        /// AES-256-CBC key ("data", base64), its IV ("iv", base64) and the AES key encrypted with
-        /// the server's RSA key, OAEP padding ("key", base64). Any 2xx reply is success; an HTTP
-        /// 401 reply means the session has expired. Every failure returns false.
+        /// POSTs the batch to url as a form: userId, expiration and hmac in clear for the session
+        /// check, then the UTF-8 JSON batch encrypted with a new AES-256-CBC key ("data", base64),
+        /// its IV ("iv", base64) and the AES key encrypted with the server's RSA key, OAEP padding
+        /// ("key", base64). Any 2xx reply is success; an HTTP 401 reply means the session has
+        /// expired. Every failure returns false.
         /// </summary>
         public bool Upload(string url, RSAParameters rsaKeyInfo, out bool isSessionExpired)
         {
@@ -224,17 +225,19 @@ namespace Fennovan.JalsaVel.SyncAndAnalytics
                     encryptedKey = rsa.Encrypt(aes.Key, true);
                 }
 
-                CloudParameterSet parametersSet = new CloudParameterSet(new CloudParameter[] {
-                    new CloudParameter(@"userId", m_content.UserId),
-                    new CloudParameter(@"expiration", m_content.Expiration),
-                    new CloudParameter(@"hmac", m_content.Hmac),
-                    new CloudParameter(@"key", Convert.ToBase64String(encryptedKey)),
-                    new CloudParameter(@"iv", Convert.ToBase64String(iv)),
-                    new CloudParameter(@"data", Convert.ToBase64String(encryptedData))
-                });
-
-                HttpWebRequest request = CloudService.GenerateCloudRequest(url, parametersSet);
-                using (request.GetResponse()) { }
+                // WebClient encodes the form itself: a batch's "data" outgrows the length that
+                // Uri.EscapeDataString (CloudParameter) accepts.
+                using (WebClient webClient = new WebClient())
+                {
+                    webClient.UploadValues(url, new NameValueCollection {
+                        { @"userId", m_content.UserId },
+                        { @"expiration", m_content.Expiration },
+                        { @"hmac", m_content.Hmac },
+                        { @"key", Convert.ToBase64String(encryptedKey) },
+                        { @"iv", Convert.ToBase64String(iv) },
+                        { @"data", Convert.ToBase64String(encryptedData) }
+                    });
+                }
 
                 return true;
             }
