@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Threading;
 using Fennovan.JalsaVel.SyncAndAnalytics;
+using Fennovan.JalsaVel.ViewModels;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -98,6 +100,27 @@ namespace Fennovan.JalsaVel.Tests
             JsonAnalyticsFile read = JsonConvert.DeserializeObject<JsonAnalyticsFile>(text);
             Assert.True(UserActiveAnalyticsEvent.IsUserActiveAnalyticsEvent(read.EventList[0]));
             Assert.Equal(42, UserActiveAnalyticsEvent.GetActiveTime(read.EventList[0]));
+        }
+
+        [Fact]
+        public void BookIsKnownToTheCloudByItsDrmIdOrElseByTheUppercaseMd5OfItsFile()
+        {
+            string path = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllText(path, "abc");
+                CloudSyncBookIdentifier identifier = new CloudSyncBookIdentifier((ReaderViewModel)null);
+
+                identifier.ResetIdentifier(path, string.Empty);
+                Assert.Equal("900150983CD24FB0D6963F7D28E17F72", identifier.Identifier);
+
+                identifier.ResetIdentifier(path, "urn:uuid:drm");
+                Assert.Equal("urn:uuid:drm", identifier.Identifier);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
 
         private static void AssertProperty(string type, string value, IAnalyticsData data)
