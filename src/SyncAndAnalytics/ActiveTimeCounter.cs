@@ -96,15 +96,14 @@ namespace Fennovan.JalsaVel.SyncAndAnalytics
         }
 
         /// <summary>
-        /// Drops the count, so time already reported is not reported again. A running interval goes
-        /// on from the point counted so far; after a clock change it starts again now.
+        /// Drops the whole seconds counted, so time already reported is not reported again; the
+        /// fraction of a second left over is kept. A running interval goes on from the point counted
+        /// so far; after a clock change the count is dropped and the interval starts again now.
         /// </summary>
         public void ZeroCounter()
         {
             lock (this)
             {
-                m_totalMilliseconds = 0;
-
                 if (m_isRunning)
                 {
                     DateTime now = DateTime.UtcNow;
@@ -114,8 +113,13 @@ namespace Fennovan.JalsaVel.SyncAndAnalytics
                         m_lastActivity = now;
                     }
                     else
+                    {
+                        m_totalMilliseconds += CountedMilliseconds(now);
                         m_intervalStart = CountedEnd(now);
+                    }
                 }
+
+                m_totalMilliseconds = m_timeWasChanged ? 0 : m_totalMilliseconds % 1000;
 
                 m_timeWasChanged = false;
             }

@@ -50,6 +50,21 @@ namespace Fennovan.JalsaVel.Tests
         }
 
         [Fact]
+        public void ActiveTimeCounterKeepsTheUnreportedFractionOfASecondWhenZeroed()
+        {
+            ActiveTimeCounter counter = new ActiveTimeCounter(5000);
+            counter.Reset();
+            Thread.Sleep(500);
+
+            long total;
+            Assert.False(counter.GetTotalTime(out total));
+            counter.ZeroCounter();
+
+            Thread.Sleep(600);
+            Assert.True(counter.GetTotalTime(out total));
+        }
+
+        [Fact]
         public void AnalyticsDataWritesItsTypeAndAnInvariantValue()
         {
             CultureInfo culture = Thread.CurrentThread.CurrentCulture;
