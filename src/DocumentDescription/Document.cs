@@ -94,13 +94,11 @@ namespace Fennovan.JalsaVel.DocumentDescription
 
         /// <summary>
         /// Opens the item's book with the password kept in its record and builds its page manager.
-        /// On recreate the back page stack of the previous page manager is kept.
+        /// On recreate the back page stack of the previous page manager is kept. If the book does
+        /// not open, the book open before stays open.
         /// </summary>
         public bool Create(DocumentLibraryItem libraryItem, bool recreate)
         {
-            DocumentPageManager previousPageManager = recreate ? m_pageManager : null;
-            Unload();
-
             DocumentLoader loader = new DocumentLoader(libraryItem.ContentRecord.Uri.ToString(),
                                                        libraryItem.TypeCharacteristics.GetMimeType(), false);
             loader.Password = libraryItem.ContentRecord.PrivateData.Password;
@@ -117,6 +115,8 @@ namespace Fennovan.JalsaVel.DocumentDescription
                 return false;
             }
 
+            DocumentPageManager previousPageManager = recreate ? m_pageManager : null;
+            Unload();
             m_nativeDoc = nativeDoc;
             m_renderer = renderer;
             m_tocItems = ReadTocItems(NativeCommandExecutor.Instance.GetTocRoot(m_nativeDoc));
