@@ -1225,8 +1225,14 @@ namespace Fennovan.JalsaVel.ViewModels
             if (!Document.Create(m_libraryItem, true)) return;
 
             m_libraryItem.TypeCharacteristics.CreateImage(this, DocumentPage, m_zoomManager);
+            m_libraryItem.AnnotationFile.HighlightAnnotations(Document);
 
+            // The new page manager is wired up as in CreateDocument.
             DocumentPageManager = Document.PageManager;
+            DocumentPageManager.UpdatePageRenderMethod = UpdatePageRender;
+            DocumentPageManager.BeforePageChangeMethod = BeforePageChange;
+            m_documentPosition = new DocumentPosition(this, DocumentPageManager);
+            m_documentPosition.ChangesEnabled = true;
 
             DocumentPageManager.NavigateToBookmark(bookmarkStr,false);
 
