@@ -203,10 +203,16 @@ namespace Fennovan.JalsaVel.Pages
             SetReadingMode();
             // The last book's drawing goes; the new book's page loads its own when it is shown.
             DrawSurface.Children.Clear();
+            // The last book's selection goes while its page image is still the one shown.
+            ViewModel.RemoveTextSelection();
+            InvalidateSelection();
 
             bool opened = ViewModel.CreateDocument(libraryItem);
             if (opened)
             {
+                // The new book starts on its first page, with no page to go back to.
+                UpdateLocationSliderPosition(0);
+                DisplayBackButton(null);
                 m_documentSettings = libraryItem.TypeCharacteristics.CreateSettingsObject(ViewModel, this);
                 DrawingPanel.Visibility = ViewModel.IsDrawable ? Visibility.Visible : Visibility.Collapsed;
                 NoSearchHitsText.Visibility = Visibility.Collapsed;
