@@ -50,6 +50,8 @@ namespace Fennovan.JalsaVel.Settings
         {
             UserSettings.Instance.MarginSizeSetting.Setting = marginSize;
             m_documentPage.ChangeImageContainerMargin(UserSettings.Instance.MarginSizeSetting.MarginSize);
+            // The text is laid out again in the room the new margins leave.
+            m_readerViewModel.ResizeImage();
         }
 
         public override void ShouldShowPageNumbersInMargin(bool shouldShow)
