@@ -629,7 +629,6 @@ namespace Fennovan.JalsaVel.Interop
         public IntPtr GetPermissionAtIndex(IntPtr license, PermissionType permissionType, uint index)
         {
             throw NoSuchObject("licence");
-            throw new ArgumentOutOfRangeException("index");
         }
 
         public bool GetPermissionConsumable(IntPtr permission)
