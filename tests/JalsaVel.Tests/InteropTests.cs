@@ -14,6 +14,10 @@ namespace Fennovan.JalsaVel.Tests
         // A long spine path makes a bookmark that needs more than two doublings of the buffer.
         private static readonly string s_chapterPath = "OEBPS/" + new string('c', 150) + ".xhtml";
 
+        private const string Container =
+            "<container xmlns=\"urn:oasis:names:tc:opendocument:xmlns:container\" version=\"1.0\"><rootfiles>" +
+            "<rootfile full-path=\"OEBPS/content.opf\" media-type=\"application/oebps-package+xml\"/></rootfiles></container>";
+
         private readonly string m_folder;
 
         public InteropTests()
@@ -78,6 +82,26 @@ namespace Fennovan.JalsaVel.Tests
             Assert.Equal(DocLoadResult.LoadError, loader.Result);
         }
 
+        [Fact]
+        public void DocumentLoaderReportsABookItCannotUnlockAsLocked()
+        {
+            // Encrypted content under a licence issued to no user asks for a passhash.
+            string path = Path.Combine(m_folder, "locked.epub");
+            using (ZipArchive zip = ZipFile.Open(path, ZipArchiveMode.Create))
+            {
+                Write(zip, "META-INF/container.xml", Container);
+                Write(zip, "OEBPS/content.opf", "<package xmlns=\"http://www.idpf.org/2007/opf\" version=\"2.0\"/>");
+                Write(zip, "META-INF/encryption.xml",
+                    "<encryption xmlns=\"urn:oasis:names:tc:opendocument:xmlns:container\" xmlns:enc=\"http://www.w3.org/2001/04/xmlenc#\">" +
+                    "<enc:EncryptedData><enc:EncryptionMethod Algorithm=\"http://www.w3.org/2001/04/xmlenc#aes128-cbc\"/></enc:EncryptedData></encryption>");
+                Write(zip, "META-INF/rights.xml", "<rights xmlns=\"http://ns.adobe.com/adept\"/>");
+            }
+            DocumentLoader loader = new DocumentLoader(new Uri(path).ToString(), "application/epub+zip", false);
+
+            Assert.Equal(IntPtr.Zero, loader.Load());
+            Assert.Equal(DocLoadResult.LockedFile, loader.Result);
+        }
+
         /// <summary>
         /// Writes a one-chapter EPUB and opens it through DocumentLoader.
         /// </summary>
@@ -87,9 +111,7 @@ namespace Fennovan.JalsaVel.Tests
             using (ZipArchive zip = ZipFile.Open(path, ZipArchiveMode.Create))
             {
                 Write(zip, "mimetype", "application/epub+zip");
-                Write(zip, "META-INF/container.xml",
-                    "<container xmlns=\"urn:oasis:names:tc:opendocument:xmlns:container\" version=\"1.0\"><rootfiles>" +
-                    "<rootfile full-path=\"OEBPS/content.opf\" media-type=\"application/oebps-package+xml\"/></rootfiles></container>");
+                Write(zip, "META-INF/container.xml", Container);
                 Write(zip, "OEBPS/content.opf",
                     "<package xmlns=\"http://www.idpf.org/2007/opf\" version=\"3.0\" unique-identifier=\"id\">" +
                     "<metadata xmlns:dc=\"http://purl.org/dc/elements/1.1/\"><dc:identifier id=\"id\">urn:test</dc:identifier><dc:title>T</dc:title></metadata>" +
