@@ -1135,6 +1135,7 @@ namespace Fennovan.JalsaVel.ViewModels
                 m_zoomManager = m_libraryItem.TypeCharacteristics.CreateZoomManager(m_zoomManager, Document, DocumentPage);
                 m_libraryItem.TypeCharacteristics.SetMainWindowControls(DocumentPage);
                 m_libraryItem.TypeCharacteristics.CreateImage(this, DocumentPage, m_zoomManager);
+                ApplyFontSizeSetting();
 
                 m_libraryItem.AnnotationFile.Load();
                 m_libraryItem.AnnotationFile.HighlightAnnotations(Document);
