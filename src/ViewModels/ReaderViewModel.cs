@@ -1135,6 +1135,7 @@ namespace Fennovan.JalsaVel.ViewModels
                 m_zoomManager = m_libraryItem.TypeCharacteristics.CreateZoomManager(m_zoomManager, Document, DocumentPage);
                 m_libraryItem.TypeCharacteristics.SetMainWindowControls(DocumentPage);
                 m_libraryItem.TypeCharacteristics.CreateImage(this, DocumentPage, m_zoomManager);
+                ApplyFontSizeSetting();
 
                 m_libraryItem.AnnotationFile.Load();
                 m_libraryItem.AnnotationFile.HighlightAnnotations(Document);
@@ -1225,8 +1226,14 @@ namespace Fennovan.JalsaVel.ViewModels
             if (!Document.Create(m_libraryItem, true)) return;
 
             m_libraryItem.TypeCharacteristics.CreateImage(this, DocumentPage, m_zoomManager);
+            m_libraryItem.AnnotationFile.HighlightAnnotations(Document);
 
+            // The new page manager is wired up as in CreateDocument.
             DocumentPageManager = Document.PageManager;
+            DocumentPageManager.UpdatePageRenderMethod = UpdatePageRender;
+            DocumentPageManager.BeforePageChangeMethod = BeforePageChange;
+            m_documentPosition = new DocumentPosition(this, DocumentPageManager);
+            m_documentPosition.ChangesEnabled = true;
 
             DocumentPageManager.NavigateToBookmark(bookmarkStr,false);
 
