@@ -710,6 +710,7 @@ namespace Fennovan.JalsaVel.Pages {
           ShowOnlineBook(linkItem.Record);
           break;
 
+        case LibraryItemType.UnloadedDocument:
         case LibraryItemType.Document:
           DocumentLibraryItem documentLibraryItem = ViewModel.GetDocumentLibraryItem(libraryItem);
           if (documentLibraryItem == null)

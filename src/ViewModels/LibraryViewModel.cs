@@ -334,6 +334,7 @@ namespace Fennovan.JalsaVel.ViewModels {
         }
 
         public void RefreshNowReadingData() {
+            OnPropertyChanged("NowReadingItem");
             OnPropertyChanged("IsThereNowReadingItem");
             OnPropertyChanged("NowReadingImage");
             OnPropertyChanged("NowReadingTitle");
