@@ -62,9 +62,8 @@ namespace Fennovan.JalsaVel.Online
 					regValue = 7000;
 				}
 
-				// OpenSubKey returns null when the key does not exist, and the catch then turns
-				// this into a false result.
-				RegistryKey Regkey = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Internet Explorer\\Main\\FeatureControl\\FEATURE_BROWSER_EMULATION", true);
+				// CreateSubKey opens the key for writing, and creates it when it does not exist yet.
+				RegistryKey Regkey = Registry.CurrentUser.CreateSubKey("SOFTWARE\\Microsoft\\Internet Explorer\\Main\\FeatureControl\\FEATURE_BROWSER_EMULATION");
 
 				// The value is keyed by this process's exe name under the current user only.
 				Regkey.SetValue(Process.GetCurrentProcess().ProcessName + ".exe", regValue, RegistryValueKind.DWord);

@@ -108,14 +108,14 @@ namespace Fennovan.JalsaVel.Reader
         }
 
         /// <summary>
-        /// Accepts only exact preset values such as "1.25"; parsing uses the current culture, and
+        /// Accepts only exact preset values such as "1.25"; parsing uses the invariant culture, and
         /// any other value throws.
         /// </summary>
         public override void SwitchZoomLevel(string zoomLevelStr)
         {
             double zoomLevel;
 
-            if (!double.TryParse(zoomLevelStr, out zoomLevel))
+            if (!double.TryParse(zoomLevelStr, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out zoomLevel))
             {
                 throw new ArgumentException(
                     String.Format( "SwitchZoomLevel() was called with a string parameter that cannot be parsed as a double." ));

@@ -85,6 +85,8 @@ namespace Fennovan.JalsaVel.Reader
                 m_viewModel.RemoveTextSelection();
 
                 var currentLocation = m_viewModel.HitTest(mousePoint.X, mousePoint.Y);
+                // Blank space has no location, so nothing is selected there.
+                if (currentLocation == null) return;
                 var result = NativeCommandExecutor.Instance.CompareLocations(m_dragStartLocation, currentLocation);
                 Range range = null;
                 // When the start and current locations are equal, the previous selection has
