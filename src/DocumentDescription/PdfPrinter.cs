@@ -31,11 +31,11 @@ namespace Fennovan.JalsaVel.DocumentDescription
             // 600/500, which is 1.2.
             if (widthRatio < heightRatio)
             {
-                scale = PrintableAreaWidth / naturalSize.Width;
+                scale = widthRatio;
             }
             else
             {
-                scale = PrintableAreaHeight / naturalSize.Height;
+                scale = heightRatio;
             }
             NativeCommandExecutor.Instance.SetScale(Renderer, scale);
             NativeCommandExecutor.Instance.SetViewport(Renderer, naturalSize.Width, naturalSize.Height);

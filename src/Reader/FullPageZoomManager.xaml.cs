@@ -167,11 +167,11 @@ namespace Fennovan.JalsaVel.Reader
             // Set the zoom factor accordingly
             if (widthRatio < heightRatio)
             {
-                m_zoomFactor = m_documentPage.ImageDrawingAreaSize.Width / naturalSize.Width;
+                m_zoomFactor = widthRatio;
             }
             else
             {
-                m_zoomFactor = m_documentPage.ImageDrawingAreaSize.Height / naturalSize.Height;
+                m_zoomFactor = heightRatio;
             }
 
             // Recreate image according to the calculated zoom factor
