@@ -109,8 +109,7 @@ namespace Fennovan.JalsaVel.SyncAndAnalytics
             }
 
             CloudLoginAnalyticsEvent loginEvent = new CloudLoginAnalyticsEvent();
-            AnalyticsDataContainer loginDataContainer = new AnalyticsDataContainer(dataContainer);
-            Task task = new Task(() => RecordCloudLogin(loginEvent, newToken, loginDataContainer));
+            Task task = new Task(() => RecordCloudLogin(loginEvent, newToken, dataContainer));
             task.Start();
         }
 
