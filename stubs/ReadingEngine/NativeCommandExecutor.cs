@@ -215,7 +215,6 @@ namespace Fennovan.JalsaVel.Interop
             public double Width = c_defaultWidth;
             public double Height = c_defaultHeight;
             public double Scale = 1;
-            public bool PageNumbers;
             public double FontSize = c_defaultFontSize;
             public RequestRepaint RequestRepaint;
             public ReportNavigation ReportNavigation;
@@ -227,10 +226,6 @@ namespace Fennovan.JalsaVel.Interop
         private class HighlightObject
         {
             public int Type;
-            public int StartSpine;
-            public int StartOffset;
-            public int EndSpine;
-            public int EndOffset;
         }
 
         private class MouseEventObject
@@ -263,19 +258,14 @@ namespace Fennovan.JalsaVel.Interop
         private class WorkflowObject
         {
             public WorkflowsDone WorkflowsDone;
-            public ReportWorkflowProgress ReportWorkflowProgress;
             public ReportWorkflowError ReportWorkflowError;
-            public RequestPassHash RequestPassHash;
-            public ReportFollowUpURL ReportFollowUpUrl;
         }
 
+        /// <summary>
+        /// A library; the stand-in's holds no content records, so it keeps nothing.
+        /// </summary>
         private class LibraryObject
         {
-            public LibraryLoaded LibraryLoaded;
-            public ContentRecordAdded ContentRecordAdded;
-            public ContentRecordChanged ContentRecordChanged;
-            public ContentRecordRemoved ContentRecordRemoved;
-            public ThumbnailChanged ThumbnailChanged;
         }
 
         /// <summary>
@@ -537,12 +527,7 @@ namespace Fennovan.JalsaVel.Interop
         public void SetDelegateForLibrary(IntPtr library, LibraryLoaded libraryLoaded, ContentRecordAdded contentRecordAdded,
                                           ContentRecordChanged contentRecordChanged, ContentRecordRemoved contentRecordRemoved, ThumbnailChanged thumbnailChanged)
         {
-            LibraryObject value = Get<LibraryObject>(library);
-            value.LibraryLoaded = libraryLoaded;
-            value.ContentRecordAdded = contentRecordAdded;
-            value.ContentRecordChanged = contentRecordChanged;
-            value.ContentRecordRemoved = contentRecordRemoved;
-            value.ThumbnailChanged = thumbnailChanged;
+            Get<LibraryObject>(library);
             if (libraryLoaded != null)
             {
                 libraryLoaded(library);
@@ -558,12 +543,10 @@ namespace Fennovan.JalsaVel.Interop
         private void SetWorkflowDelegates(IntPtr handle, WorkflowsDone workflowsDone, ReportWorkflowProgress reportWorkflowProgress,
                                           ReportWorkflowError reportWorkflowError, RequestPassHash requestPassHash, ReportFollowUpURL reportFollowUpUrl)
         {
+            // A refusal reports only the error and the end of the workflow.
             WorkflowObject workflow = Get<WorkflowObject>(handle);
             workflow.WorkflowsDone = workflowsDone;
-            workflow.ReportWorkflowProgress = reportWorkflowProgress;
             workflow.ReportWorkflowError = reportWorkflowError;
-            workflow.RequestPassHash = requestPassHash;
-            workflow.ReportFollowUpUrl = reportFollowUpUrl;
         }
 
         /// <summary>
@@ -2298,9 +2281,12 @@ namespace Fennovan.JalsaVel.Interop
             Get<RendererObject>(renderer);
         }
 
+        /// <summary>
+        /// The blank page has no page numbers to show.
+        /// </summary>
         public void ShowPageNumbers(IntPtr renderer, bool show)
         {
-            Get<RendererObject>(renderer).PageNumbers = show;
+            Get<RendererObject>(renderer);
         }
 
         public double GetDefaultFontSize(IntPtr renderer)
@@ -2531,18 +2517,16 @@ namespace Fennovan.JalsaVel.Interop
         }
 
         /// <summary>
-        /// Keeps a highlight of the range; the index returned removes it again.
+        /// Records a highlight of the range (the blank page draws none); the index returned
+        /// removes it again.
         /// </summary>
         public int AddHighlight(IntPtr renderer, int highlightType, Location start, Location end)
         {
             RendererObject value = Get<RendererObject>(renderer);
-            LocationObject from = GetLocation(start);
-            LocationObject to = GetLocation(end);
+            GetLocation(start);
+            GetLocation(end);
             int index = value.NextHighlight++;
-            value.Highlights.Add(index, new HighlightObject
-            {
-                Type = highlightType, StartSpine = from.Spine, StartOffset = from.Offset, EndSpine = to.Spine, EndOffset = to.Offset
-            });
+            value.Highlights.Add(index, new HighlightObject { Type = highlightType });
             return index;
         }
 
