@@ -16,11 +16,13 @@ namespace Fennovan.JalsaVel.Reader
     {
         /// <summary>
         /// The window itself is declared in MainWindow.xaml, which wires the activation, load and
-        /// close handlers below.
+        /// close handlers below. It shows one library page object for its whole life, so going
+        /// back or refreshing returns to that page rather than building another.
         /// </summary>
         public MainWindow()
         {
             InitializeComponent();
+            Navigate(new LibraryPage());
         }
         /// <summary>
         /// Each preview override restarts the inactivity timer before input reaches the pages, so
