@@ -16,7 +16,7 @@ namespace Fennovan.JalsaVel.DocumentDescription
 		/// <param name="isInternalDownload">True if this is a disposable temporary file that has been downloaded, and would therefore be completely secure.</param>
 		public DocumentOriginalFile(string filename, Fennovan.JalsaVel.ViewModels.LibraryViewModel viewModel, bool isTemporaryFile, bool isInternalDownload) : base(filename, viewModel, isTemporaryFile, isInternalDownload)
 		{
-			// All done
+			m_addFileCallback = new NoOpAddFileCallback();
 		}
 
 		/// <summary>
@@ -27,6 +27,7 @@ namespace Fennovan.JalsaVel.DocumentDescription
 		{
 			if (!FileInfo.Exists)
 			{
+				m_addFileCallback.ProcessAddFileResult(false, this);
 				return false;
 			}
 
@@ -45,7 +46,17 @@ namespace Fennovan.JalsaVel.DocumentDescription
 			}
 
 			// Returns true for both a new book and a duplicate, so either one can be opened.
+			m_addFileCallback.ProcessAddFileResult(m_itemToOpen != null, this);
 			return true;
+		}
+
+		/// <summary>
+		/// Sets the callback told of the outcome of AddOriginalFile.
+		/// </summary>
+		/// <param name="callback">The callback function to call once the file has been added.</param>
+		public override void SetAddFileCallback(IAddFileCallback callback)
+		{
+			m_addFileCallback = callback ?? new NoOpAddFileCallback();
 		}
 
 		/// <summary>
@@ -60,5 +71,6 @@ namespace Fennovan.JalsaVel.DocumentDescription
 		}
 
 		private LibraryItem m_itemToOpen;
+		private IAddFileCallback m_addFileCallback;
 	}
 }

@@ -29,8 +29,6 @@ namespace Fennovan.JalsaVel.Online
 			var sb = new StringBuilder();
 			foreach (string key in keys)
 			{
-				// A null parameter value would reach the encoder, and Uri.EscapeDataString throws
-				// on null.
 				if (sb.Length != 0)
 					sb.Append("&");
 				
@@ -100,7 +98,7 @@ namespace Fennovan.JalsaVel.Online
 			var timeStamp = DateTime.UtcNow.Ticks.ToString();
 
 			parameters["context_id"] = bookLinkData.context_id;
-			parameters["custom_destination"] = bookLinkData.custom_destination;
+			parameters["custom_destination"] = bookLinkData.custom_destination ?? String.Empty;
 			parameters["lis_person_contact_email_primary"] = bookLinkData.lis_person_contact_email_primary;
 			parameters["lis_person_name_family"] = bookLinkData.lis_person_name_family;
 			parameters["lis_person_name_given"] = bookLinkData.lis_person_name_given;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -12,7 +13,9 @@ using Fennovan.JalsaVel.Controls;
 using Fennovan.JalsaVel.DocumentDescription;
 using Fennovan.JalsaVel.Reader;
 using Fennovan.JalsaVel.Settings;
+using Fennovan.JalsaVel.SyncAndAnalytics;
 using Fennovan.JalsaVel.ViewModels;
+using Microsoft.Win32;
 
 namespace Fennovan.JalsaVel.Pages
 {
@@ -220,6 +223,18 @@ namespace Fennovan.JalsaVel.Pages
 
                 ViewModel.NavigateToLastReadPosition();
                 ViewModel.SaveFirstReadDate();
+                if (CloudService.Instance.IsEnabled)
+                {
+                    // The cloud is asked off the UI thread; a newer position it holds is shown on it.
+                    ReaderViewModel viewModel = ViewModel;
+                    CloudSyncBookIdentifier bookIdentifier = viewModel.CopyCurrentCloudSyncBookIdentifier();
+                    ThreadPool.QueueUserWorkItem(state =>
+                    {
+                        PageResultToken token = viewModel.RetrieveCloudLastPosition(bookIdentifier);
+                        if (token != null)
+                            Dispatcher.BeginInvoke(new Action(() => viewModel.GoToCfi(token.Cfi, true)));
+                    });
+                }
             }
 
             if (wasReading)
@@ -591,6 +606,24 @@ namespace Fennovan.JalsaVel.Pages
             if (item == null)
                 return;
             ViewModel.NavigateToBookmark(item.Annotation.Start);
+        }
+
+        /// <summary>
+        /// The notes go to a text file that the user names; with none to export nothing happens.
+        /// </summary>
+        private void OnExportNotesClick(object sender, RoutedEventArgs e)
+        {
+            if (!ViewModel.AreThereExportableNotes())
+                return;
+
+            SaveFileDialog saveFileDialog = new SaveFileDialog();
+            saveFileDialog.Filter = "Text files (*.txt)|*.txt";
+            saveFileDialog.DefaultExt = ".txt";
+            App.Instance.DialogService.NewDialogOpened();
+            bool? shouldExport = saveFileDialog.ShowDialog();
+            App.Instance.DialogService.DialogClosed();
+            if (shouldExport == true)
+                ViewModel.ExportAnnotationFile(saveFileDialog.FileName);
         }
 
         private void OnSearchButtonClick(object sender, RoutedEventArgs e)

@@ -69,7 +69,7 @@ namespace Fennovan.JalsaVel.Reader
                                               MaxWidth = c_textBlockMaxWidth
                                           };
 
-            var pageRun = BuildFormattedRun(String.Format(App.GetString("SearchResultPageMask"), m_page),
+            var pageRun = BuildFormattedRun(String.Format(App.GetString("SearchResultPageMask"), m_page + 1),
                                                  c_pagePrefixFontSize);
             pageRun.Foreground = s_pageBrush;
 

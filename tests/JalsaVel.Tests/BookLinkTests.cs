@@ -26,5 +26,13 @@ namespace Fennovan.JalsaVel.Tests
             Assert.Null(BookLinkUri.Parse("not a link"));
             Assert.False(BookLinkUri.IsBookLinkUri("https://store.example/webbook/?type=basic"));
         }
+
+        [Fact]
+        public void LinkWithoutCustomDestinationGivesALaunchUrl()
+        {
+            JacPlusLaunchUrl launchUrl = new JacPlusLibrary().GetLaunchUrl(BookLinkUri.Parse(Link));
+            Assert.StartsWith("https://store.example/?", launchUrl.FullUrl);
+            Assert.Contains("&custom_destination=&", launchUrl.FullUrl);
+        }
     }
 }
