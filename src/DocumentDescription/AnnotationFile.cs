@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Xml.Linq;
 using System.Xml;
 using Fennovan.JalsaVel.Interop;
+using Fennovan.JalsaVel.Reader;
 using Fennovan.JalsaVel.ViewModels;
 using Fennovan.JalsaVel.Settings;
 
@@ -168,12 +169,25 @@ namespace Fennovan.JalsaVel.DocumentDescription
 					catch (Exception)
 					{
 						// continue
+						KeepUnreadableFile();
 					}
 				}
 			}
 			catch (Exception)
 			{
+				KeepUnreadableFile();
 			}
+		}
+
+		/// <summary>
+		/// Copies a file that did not load whole beside it, so the next save does not lose the
+		/// notes it holds.
+		/// </summary>
+		private void KeepUnreadableFile()
+		{
+			try { File.Copy(m_filename, m_filename + c_unreadableExtension, true); }
+			catch (Exception)
+			{ }
 		}
 
 		public int RequestNextAnnotationIndex()
@@ -207,6 +221,7 @@ namespace Fennovan.JalsaVel.DocumentDescription
 			}
 			catch (Exception)
 			{
+				ErrorHandler.Instance.ShowAppErrorMessage(ErrorCode.FailureToSaveAnnotations);
 			}
 		}
 
@@ -218,6 +233,7 @@ namespace Fennovan.JalsaVel.DocumentDescription
 		}
 
 		private const string c_annotationExtension = ".annot";
+		private const string c_unreadableExtension = ".bak";
 
         private readonly string m_filename;
 		private List<Annotation> m_annotations = new List<Annotation>();

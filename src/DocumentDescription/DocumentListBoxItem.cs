@@ -31,12 +31,12 @@ namespace Fennovan.JalsaVel.DocumentDescription
 			{
 				m_loanInfoVisibility = Visibility.Visible;
 				m_loanInfoText = libraryItem.GetLoanExpirationTime(true);
-				// Uses local time, matching CheckIfNavigationIsPossible; expired loans use the
-				// same colour for both brushes.
+				// Uses local time, matching CheckIfNavigationIsPossible; expired loans show white
+				// text on red.
 				if (libraryItem.LoanExpirationDate.Value < System.DateTime.Now)
 				{
 					m_loanInfoBackground = Brushes.Firebrick;
-					m_loanInfoForeground = Brushes.Firebrick;
+					m_loanInfoForeground = Brushes.White;
 				}
 				else
 				{

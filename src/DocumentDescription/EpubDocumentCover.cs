@@ -94,7 +94,7 @@ namespace Fennovan.JalsaVel.DocumentDescription
             NativeCommandExecutor.Instance.GetDocUrl(document, coverUrlBuilder, coverUrlBuilder.Capacity);
             // A trailing slash is added so that only URLs inside the document, and not a sibling
             // prefix, pass the StartsWith check below.
-            string coverUrl = coverUrlBuilder.ToString() + "/";
+            string coverUrl = Uri.UnescapeDataString(coverUrlBuilder.ToString()) + "/";
             // Both images and text are requested, because any visible text on the first page
             // disqualifies a cover.
             IntPtr displayElementListType = NativeCommandExecutor.Instance.CreateDisplayElementSet(renderer, (int)(DisplayElementType.IMAGE | DisplayElementType.TEXT));
@@ -111,9 +111,9 @@ namespace Fennovan.JalsaVel.DocumentDescription
                     {
                         StringBuilder buffer = new StringBuilder(NativeCommandExecutor.Instance.GetDisplayElementUrlSize(displayElement) + 2);
                         NativeCommandExecutor.Instance.GetDisplayElementUrl(displayElement, buffer, buffer.Capacity);
-                        // The element URL is percent-decoded before it is compared against the
-                        // document URL prefix.
-                        string url = HttpUtility.UrlDecode(buffer.ToString());
+                        // Both URLs are percent-decoded before the element URL is compared against
+                        // the document URL prefix.
+                        string url = Uri.UnescapeDataString(buffer.ToString());
                         // An image that lives outside the document means there is no cover.
                         if (!url.StartsWith(coverUrl))
                         {

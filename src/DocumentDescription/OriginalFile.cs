@@ -73,7 +73,7 @@ namespace Fennovan.JalsaVel.DocumentDescription
         {
             // StartsWith is used so that content types with parameters, such as a charset suffix,
             // still match.
-            return contentType.StartsWith(m_mimeType);
+            return contentType.StartsWith(m_mimeType, System.StringComparison.OrdinalIgnoreCase);
         }
 
         public string AddExtension(string filename)

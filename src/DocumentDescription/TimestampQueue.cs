@@ -124,23 +124,26 @@ namespace Fennovan.JalsaVel.DocumentDescription
         /// <returns>A string representing this timestamp queue.</returns>
         public override string ToString()
         {
-            StringBuilder builder = new StringBuilder();
-            if (m_queue.Length == 0)
+            lock (this)
             {
-                return string.Empty;
+                StringBuilder builder = new StringBuilder();
+                if (m_queue.Length == 0)
+                {
+                    return string.Empty;
+                }
+                // Insert the first timestamp.
+                builder.Append(m_queue[0].ToString());
+                // For all of the rest, insert an item separator, then the timestamp.
+                for (int i = 1; i < m_queue.Length; i++)
+                {
+                    builder.Append(c_itemSeparator);
+                    builder.Append(m_queue[i].ToString());
+                }
+                // Finally, insert the index separator, then the current index.
+                builder.Append(c_halfSeparator);
+                builder.Append(m_currentIndex.ToString());
+                return builder.ToString();
             }
-            // Insert the first timestamp.
-            builder.Append(m_queue[0].ToString());
-            // For all of the rest, insert an item separator, then the timestamp.
-            for (int i = 1; i < m_queue.Length; i++)
-            {
-                builder.Append(c_itemSeparator);
-                builder.Append(m_queue[i].ToString());
-            }
-            // Finally, insert the index separator, then the current index.
-            builder.Append(c_halfSeparator);
-            builder.Append(m_currentIndex.ToString());
-            return builder.ToString();
         }
         #endregion
     }

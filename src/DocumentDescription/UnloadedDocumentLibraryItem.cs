@@ -172,9 +172,8 @@ namespace Fennovan.JalsaVel.DocumentDescription
 		}
 
 		/// <summary>
-		/// Writes every field on each save. m_originalTimestamp.Value throws when the timestamp is
-		/// null, which can happen for a record loaded without one; that exception is thrown before
-		/// the try block.
+		/// Writes every field on each save; a record loaded without a timestamp is saved without
+		/// one.
 		/// </summary>
 		protected override void SaveFile()
 		{
@@ -184,7 +183,7 @@ namespace Fennovan.JalsaVel.DocumentDescription
 				new XElement(c_addDataName, XmlConvert.ToString(m_addDate, XmlDateTimeSerializationMode.RoundtripKind)),
 				new XElement(c_loadResultName, (int)m_docLoadResult),
 				new XElement(c_originalFilenameName, m_originalFilename),
-				new XElement(c_originalTimestampName, m_originalTimestamp.Value.Ticks.ToString()),
+				m_originalTimestamp.HasValue ? new XElement(c_originalTimestampName, m_originalTimestamp.Value.Ticks.ToString()) : null,
 				new XElement(c_acquisitionMethodName, (int)m_acquisitionMethod));
 
 			try

@@ -184,13 +184,16 @@ namespace Fennovan.JalsaVel.NetMessaging
 
 			try
 			{
-				// The response stream is read but not disposed here.
 				var messageList = s_messageDeserializer.ReadObject(res.GetResponseStream()) as IEnumerable<ServerMessage>;
 				return messageList;
 			}
 			catch (Exception)	//	Invalid message string received from the server
 			{
 				return null;
+			}
+			finally
+			{
+				res.Close();
 			}
 		}
 

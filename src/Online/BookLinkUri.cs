@@ -56,7 +56,7 @@ namespace Fennovan.JalsaVel.Online
             col["book_id"] = this.book_id;
             col["publisher"] = this.publisher;
 
-            return string.Format("{0}webbook?{1}", UriPrefix, col);
+            return string.Format("{0}webbook/?{1}", UriPrefix, col);
         }
 
         public static BookLinkUri Parse(string uristr)

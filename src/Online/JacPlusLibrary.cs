@@ -4,6 +4,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using Fennovan.JalsaVel.DocumentDescription;
+using Fennovan.JalsaVel.Settings;
 
 namespace Fennovan.JalsaVel.Online
 {
@@ -60,8 +61,10 @@ namespace Fennovan.JalsaVel.Online
 			var keyBytes = Encoding.UTF8.GetBytes(key);
 			var baseStringBytes = Encoding.UTF8.GetBytes(baseString);
 
-			var hasher = new HMACSHA1(keyBytes);
-			return Convert.ToBase64String(hasher.ComputeHash(baseStringBytes));
+			using (var hasher = new HMACSHA1(keyBytes))
+			{
+				return Convert.ToBase64String(hasher.ComputeHash(baseStringBytes));
+			}
 		}
 		private string GetAuthHeader(Dictionary<string, string> parameters)
 		{
@@ -94,8 +97,8 @@ namespace Fennovan.JalsaVel.Online
 
 			var url = bookLinkData.base_url;
 			var nonce = Guid.NewGuid().ToString("N");
-			// The timestamp is in .NET ticks (100 ns since year 1), not Unix seconds.
-			var timeStamp = DateTime.UtcNow.Ticks.ToString();
+			// OAuth 1.0 wants the timestamp in seconds since the Unix epoch.
+			var timeStamp = (AppSettings.ConvertDateTimeToUnixTimestamp(DateTime.UtcNow) / 1000).ToString();
 
 			parameters["context_id"] = bookLinkData.context_id;
 			parameters["custom_destination"] = bookLinkData.custom_destination ?? String.Empty;
@@ -104,9 +107,7 @@ namespace Fennovan.JalsaVel.Online
 			parameters["lis_person_name_given"] = bookLinkData.lis_person_name_given;
 			parameters["lti_message_type"] = "basic-lti-launch-request";
 			parameters["lti_version"] = "LTI-1p0";
-			// The key "Roles" starts with an uppercase letter, so in ordinal order it comes before
-			// all lowercase keys.
-			parameters["Roles"] = bookLinkData.roles;
+			parameters["roles"] = bookLinkData.roles;
 			parameters["tool_consumer_instance_guid"] = bookLinkData.tool_consumer_instance_guid;
 			parameters["user_id"] = bookLinkData.user_id;
 			parameters["oauth_consumer_key"] = "YOUR_CONSUMER_KEY";

@@ -7,6 +7,7 @@ namespace Fennovan.JalsaVel.Reader
     public enum ErrorCode
     {
         UnknownError = 0,
-        FailureToCopyDocumentToLibrary
+        FailureToCopyDocumentToLibrary,
+        FailureToSaveAnnotations
     }
 }

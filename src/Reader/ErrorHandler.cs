@@ -91,6 +91,7 @@ namespace Fennovan.JalsaVel.Reader
             // formats as an empty string.
             m_errorMessages[(int)ErrorCode.UnknownError] = App.GetString("UnknownErrorMessage");
             m_errorMessages[(int)ErrorCode.FailureToCopyDocumentToLibrary] = App.GetString("FailureToCopyDocumentToLibraryErrorMessage");
+            m_errorMessages[(int)ErrorCode.FailureToSaveAnnotations] = App.GetString("FailureToSaveAnnotationsErrorMessage");
         }
 
         /// <summary>

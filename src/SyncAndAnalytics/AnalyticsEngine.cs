@@ -286,14 +286,15 @@ namespace Fennovan.JalsaVel.SyncAndAnalytics
         {
             try
             {
-                WebClient webClient = new WebClient();
+                using (WebClient webClient = new WebClient())
+                {
+                    string serverRequest = String.Format(c_publicKeyUrlMask, CloudService.Instance.ServerDomain);
+                    StringBuilder encodedKey = new StringBuilder(webClient.DownloadString(serverRequest));
+                    encodedKey.Replace("-----BEGIN CERTIFICATE-----", "");
+                    encodedKey.Replace("-----END CERTIFICATE-----", "");
 
-                string serverRequest = String.Format(c_publicKeyUrlMask, CloudService.Instance.ServerDomain);
-                StringBuilder encodedKey = new StringBuilder(webClient.DownloadString(serverRequest));
-                encodedKey.Replace("-----BEGIN CERTIFICATE-----", "");
-                encodedKey.Replace("-----END CERTIFICATE-----", "");
-
-                return Convert.FromBase64String(encodedKey.ToString());
+                    return Convert.FromBase64String(encodedKey.ToString());
+                }
             }
             catch (Exception) { return null; }
         }

@@ -103,6 +103,7 @@ namespace Fennovan.JalsaVel.SyncAndAnalytics
 
         public void ResetCloudServer()
         {
+            m_serverDomain = AppSettings.GetCloudServer(PersistentSettings.Instance.AnalyticsServerIndex);
         }
 
         /// <summary>
@@ -257,24 +258,26 @@ namespace Fennovan.JalsaVel.SyncAndAnalytics
                 if (m_syncUploadWatcher.ShouldCancelSyncUpload)
                     return;
 
-                HttpWebResponse response = request.GetResponse() as HttpWebResponse;
-                PageResultToken token = s_successStatusDeserializer.ReadObject(response.GetResponseStream()) as PageResultToken;
-                if (token != null)
+                using (HttpWebResponse response = request.GetResponse() as HttpWebResponse)
                 {
-                    // we succeeded, so write to book, if we have a book
-                    if (localPageTurnParameters.ContentRecord != null && localPageTurnParameters.ContentRecord.PrivateData != null)
+                    PageResultToken token = s_successStatusDeserializer.ReadObject(response.GetResponseStream()) as PageResultToken;
+                    if (token != null)
                     {
-                        // The server's save date is recorded with the book only when the response
-                        // parsed as success and a book record exists.
-                        localPageTurnParameters.ContentRecord.PrivateData.TimestampQueue.EnqueueTimestamp(token.SaveDate);
-                        localPageTurnParameters.ContentRecord.Save();
+                        // we succeeded, so write to book, if we have a book
+                        if (localPageTurnParameters.ContentRecord != null && localPageTurnParameters.ContentRecord.PrivateData != null)
+                        {
+                            // The server's save date is recorded with the book only when the response
+                            // parsed as success and a book record exists.
+                            localPageTurnParameters.ContentRecord.PrivateData.TimestampQueue.EnqueueTimestamp(token.SaveDate);
+                            localPageTurnParameters.ContentRecord.Save();
+                        }
+
+                        return;
                     }
 
-                    return;
+                    // if we are here, the cloud service returned an error
+                    s_errorStatusDeserializer.ReadObject(response.GetResponseStream());
                 }
-
-                // if we are here, the cloud service returned an error
-                s_errorStatusDeserializer.ReadObject(response.GetResponseStream());
             }
             catch(Exception)
             {
@@ -301,15 +304,17 @@ namespace Fennovan.JalsaVel.SyncAndAnalytics
             // submit the request
             try
             {
-                HttpWebResponse response = GenerateCloudRequest(Server, parametersSet).GetResponse() as HttpWebResponse;
-                PageResultToken token = s_successStatusDeserializer.ReadObject(response.GetResponseStream()) as PageResultToken;
-                if (token != null)
-                    return token;
+                using (HttpWebResponse response = GenerateCloudRequest(Server, parametersSet).GetResponse() as HttpWebResponse)
+                {
+                    PageResultToken token = s_successStatusDeserializer.ReadObject(response.GetResponseStream()) as PageResultToken;
+                    if (token != null)
+                        return token;
 
-                // if we are here, the cloud service returned an error
-                s_errorStatusDeserializer.ReadObject(response.GetResponseStream());
+                    // if we are here, the cloud service returned an error
+                    s_errorStatusDeserializer.ReadObject(response.GetResponseStream());
 
-                return null;
+                    return null;
+                }
             }
             catch (Exception)
             {

@@ -1,3 +1,5 @@
+using System;
+using System.Text.RegularExpressions;
 using Fennovan.JalsaVel.Online;
 using Xunit;
 
@@ -17,6 +19,8 @@ namespace Fennovan.JalsaVel.Tests
             Assert.True(uri.IsValid);
             Assert.Equal("https://store.example/", uri.base_url);
             Assert.Equal("A Book", uri.title);
+            // The link's own text is recognised as a link again.
+            Assert.True(BookLinkUri.IsBookLinkUri(uri.ToString()));
         }
 
         [Fact]
@@ -33,6 +37,16 @@ namespace Fennovan.JalsaVel.Tests
             JacPlusLaunchUrl launchUrl = new JacPlusLibrary().GetLaunchUrl(BookLinkUri.Parse(Link));
             Assert.StartsWith("https://store.example/?", launchUrl.FullUrl);
             Assert.Contains("&custom_destination=&", launchUrl.FullUrl);
+        }
+
+        [Fact]
+        public void LaunchUrlCarriesTheRolesAndAUnixTimestamp()
+        {
+            JacPlusLaunchUrl launchUrl = new JacPlusLibrary().GetLaunchUrl(BookLinkUri.Parse(Link));
+            Assert.Contains("&roles=Learner&", launchUrl.FullUrl);
+            long now = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
+            long timestamp = long.Parse(Regex.Match(launchUrl.FullUrl, "oauth_timestamp=([0-9]+)").Groups[1].Value);
+            Assert.InRange(timestamp, now - 60, now + 60);
         }
     }
 }

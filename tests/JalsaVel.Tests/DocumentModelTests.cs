@@ -50,6 +50,13 @@ namespace Fennovan.JalsaVel.Tests
         }
 
         [Fact]
+        public void BookFileIsRecognisedWhateverTheCaseOfItsExtension()
+        {
+            Assert.IsType<DocumentOriginalFile>(OriginalFile.CreateOriginalFile("BOOK.EPUB", null, false, false));
+            Assert.Null(OriginalFile.CreateOriginalFile("notes.txt", null, false, false));
+        }
+
+        [Fact]
         public void LoanReturnIsRefusedWithoutALicenceServer()
         {
             using (LoanReturner returner = new LoanReturner("loan-7"))
