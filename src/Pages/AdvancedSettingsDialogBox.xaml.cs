@@ -142,6 +142,10 @@ namespace Fennovan.JalsaVel.Pages
             }
 
             m_tabs = tabs.ToArray();
+            m_servers = new[] { new CloudServerChoice(AppSettings.GetCloudServer(0), MainSyncServerRadioButton),
+                                new CloudServerChoice(AppSettings.GetCloudServer(1), TestSyncServerRadioButton),
+                                new CloudServerChoice(AppSettings.GetCloudServer(2), TimSyncServerRadioButton) };
+            m_servers[PersistentSettings.Instance.AnalyticsServerIndex].SetChecked();
             m_currentlyActiveTab = c_defaultServerIndex;
             // Only the first tab starts visible; the rest stay in their XAML state until selected.
             m_tabs[m_currentlyActiveTab].IsVisible = true;

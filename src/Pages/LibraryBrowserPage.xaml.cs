@@ -181,7 +181,7 @@ namespace Fennovan.JalsaVel.Pages
                 }
                 catch (Exception)
                 {
-
+                    ErrorHandler.ShowErrorMessage("Unable to open book link");
                 }
                 finally
                 {

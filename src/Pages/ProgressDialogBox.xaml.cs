@@ -51,11 +51,15 @@ namespace Fennovan.JalsaVel.Pages
         private void BackgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             Close();
+            if (e.Error != null || !(bool)e.Result)
+            {
+                ErrorHandler.Instance.ShowAppErrorMessage(ErrorCode.UnknownError);
+            }
         }
 
         private void BackgroundWorker_DoWork(object sender, DoWorkEventArgs e)
         {
-            workToComplete();
+            e.Result = workToComplete();
         }
     }
 }

@@ -90,8 +90,8 @@ namespace Fennovan.JalsaVel.Reader
         {
             base.OnClosed(e);
 
-            // On cancel the highlight is removed for both new and existing annotations.
-            if (m_isCancelling) 
+            // On cancel a new annotation's highlight is removed; an existing one keeps its own.
+            if (m_isCancelling && m_isNewAnnotation)
             {
                 m_viewModel.RemoveAnnotationHighlight(m_currentAnnotation);
             }

@@ -338,11 +338,15 @@ namespace Fennovan.JalsaVel.Reader
                 string exceptionString = "Exception:\n" + e.Exception.ToString();
                 string innerExceptionString = (e.Exception.InnerException != null) ? "\nInner exception:\n" +
                     e.Exception.InnerException.ToString() : string.Empty;
-                // Logs the full exception before showing the message, because Shutdown follows at
-                // once.
+                // Logs the full exception, then shows the message and waits for it to close before
+                // shutting down.
                 System.Diagnostics.Trace.WriteLine("An exception was unhandled by the Reader, and it was caught by the Unhandled Exception handler. The Application is going to shut down.\n"
                     + exceptionString + innerExceptionString);
-                DisplaySimpleMessage("UnhandledExceptionDialogTitle", "UnhandledExceptionDialogMessage");
+                new AppMessageDialogBox(GetString("UnhandledExceptionDialogTitle"), GetString("UnhandledExceptionDialogMessage"))
+                {
+                    Owner = Current.MainWindow
+                }.ShowDialog();
+                e.Handled = true;
                 Current.Shutdown();
             }
             catch (System.Exception)

@@ -105,10 +105,9 @@ namespace Fennovan.JalsaVel.Reader
             }
 
             // Add points to the polyline if necessary
-            if (e.LeftButton == MouseButtonState.Pressed)
+            // A move with the button held after pressing elsewhere has no stroke to add to.
+            if (e.LeftButton == MouseButtonState.Pressed && m_currentPolyline != null)
             {
-                // Assumes a stroke was started by a press on the canvas; a move with the button
-                // held after pressing elsewhere finds m_currentPolyline null on the first stroke.
                 m_currentPolyline.Points.Add(e.GetPosition(m_drawSurface));
                 // A press alone without movement does not count as drawing.
                 m_drawingHappened = true;

@@ -40,11 +40,13 @@ namespace Fennovan.JalsaVel.Reader
 
         /// <summary>
         /// The native call reports back through the callbacks, so m_fulfillmentSucceeded is read
-        /// after it returns and holds true only if WorkflowsDone ended without error.
+        /// after it returns and holds true only if WorkflowsDone ended without a blocking error.
         /// </summary>
         private bool Fulfill(byte[] bytes)
         {
             m_fulfillmentSucceeded = false;
+            // An error reported for an earlier attempt must not fail this one.
+            m_currentError = null;
             m_currentBytes = bytes;
             NativeCommandExecutor.Instance.FulfillForUser(m_nativeFulfiller, m_activator.GetUserID(m_currentUserIDIndex), bytes, bytes.Length);
             return m_fulfillmentSucceeded;
@@ -56,10 +58,15 @@ namespace Fennovan.JalsaVel.Reader
             // new content record arrives, and it is reset afterwards so later records count as
             // sideloaded.
             App.Instance.Library.SetAcquisitionMethodType(acquisitionMethodType);
-            byte[] bytes = File.ReadAllBytes(filename);
-            bool result = Fulfill(bytes);
-            App.Instance.Library.ResetAcquisitionMethodType();
-            return result;
+            try
+            {
+                byte[] bytes = File.ReadAllBytes(filename);
+                return Fulfill(bytes);
+            }
+            finally
+            {
+                App.Instance.Library.ResetAcquisitionMethodType();
+            }
         }
 
         /// <summary>
@@ -167,7 +174,7 @@ namespace Fennovan.JalsaVel.Reader
                 m_currentBytes = null;
                 m_usingJoinedAccounts = false;
                 m_alreadyTriedUserIDs.Clear();
-                if (m_currentError == null)
+                if (m_currentError == null || m_currentError.IsIgnorable)
                 {
                     m_fulfillmentSucceeded = true;
                 }

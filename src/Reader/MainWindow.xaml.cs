@@ -116,6 +116,7 @@ namespace Fennovan.JalsaVel.Reader
         private void OnMainWindowClosed(object sender, EventArgs e)
         {
             PersistentSettings.Instance.MainWindowSettings.OnMainWindowClosed();
+            SystemEvents.DisplaySettingsChanged -= OnDisplaySettingsChanged;
         }
 
         private void OnDisplaySettingsChanged(object sender, EventArgs e)

@@ -91,7 +91,11 @@ namespace Fennovan.JalsaVel.Reader
                 Range range = null;
                 // When the start and current locations are equal, the previous selection has
                 // already been removed and nothing is selected.
-                if (result == 0) return;
+                if (result == 0)
+                {
+                    currentLocation.Dispose();
+                    return;
+                }
                 // The drag start lies before the current location
                 if (result < 0) 
                 {

@@ -111,7 +111,10 @@ namespace Fennovan.JalsaVel.Reader
                     string newText = doc.GetText(localRange);
                     // we failed this iteration, stop reading
                     if (newText == null)
+                    {
+                        iteratorLocation.Dispose();
                         break;
+                    }
 
                     // we have a period in the string, 
                     if (newText.Contains("."))
@@ -119,6 +122,7 @@ namespace Fennovan.JalsaVel.Reader
                         // Points to the text just after the period, because writingLocation has
                         // not yet moved onto the step containing it.
                         lastPeriodLocation = writingLocation;
+                        iteratorLocation.Dispose();
                         break;
                     }
 
@@ -157,10 +161,13 @@ namespace Fennovan.JalsaVel.Reader
 
             if (charCount <= 0)
             {
+                writingLocation.Dispose();
                 return String.Empty;
             }
 
+            // The start is writingLocation itself, so it is released once the text is read.
             var text = RemoveWhiteSpacesFromExcerpt(doc.GetText(new Range(startPositionLocation, location)));
+            writingLocation.Dispose();
 
             // trim starting wtihe space
             text = text.TrimStart(s_whitespaceChars);
@@ -211,7 +218,10 @@ namespace Fennovan.JalsaVel.Reader
                     string newText = doc.GetText(localRange);
                     // we failed, stop reading
                     if (newText == null)
+                    {
+                        nextLocation.Dispose();
                         break;
+                    }
                     charCount += newText.Length;
                     writingLocation.Dispose();
                 }
@@ -219,7 +229,9 @@ namespace Fennovan.JalsaVel.Reader
 
             // On a failed read, writingLocation is still the last good end point.
             var excerpt = new Range(location, writingLocation);
-            return RemoveWhiteSpacesFromExcerpt(doc.GetText(excerpt)).TrimEnd(s_whitespaceChars);
+            string text = RemoveWhiteSpacesFromExcerpt(doc.GetText(excerpt)).TrimEnd(s_whitespaceChars);
+            writingLocation.Dispose();
+            return text;
         }
 
         private string RemoveWhiteSpacesFromExcerpt(string excerpt)

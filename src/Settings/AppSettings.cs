@@ -313,6 +313,8 @@ namespace Fennovan.JalsaVel.Settings
         static AppSettings()
         {
             s_unixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            // Main, test and Tim sync servers, in the order of the Preferences radio buttons.
+            s_cloudServers = new[] { "https://cloudsync.example/", "https://test.cloudsync.example/", "https://tim.cloudsync.example/" };
         }
 
         public static String ConvertDateTimeToFormattedString(DateTime date)

@@ -104,6 +104,7 @@ namespace Fennovan.JalsaVel.ViewModels {
 					if (response.StatusCode != HttpStatusCode.OK) {
 						// Any non-OK status or request failure shows the no-connection dialog on
 						// the UI thread and leaves the list empty.
+						response.Close();
 						dispatcher.Invoke(this.DisplayNotConnectedDialogBox);
 						return;
 					}
@@ -112,8 +113,11 @@ namespace Fennovan.JalsaVel.ViewModels {
 					dispatcher.Invoke(this.DisplayNotConnectedDialogBox);
 					return;
 				}
-				XmlReader reader = XmlReader.Create(response.GetResponseStream());
-				XDocument xmlDocument = XDocument.Load(reader);
+				XDocument xmlDocument;
+				using (response)
+				using (XmlReader reader = XmlReader.Create(response.GetResponseStream())) {
+					xmlDocument = XDocument.Load(reader);
+				}
 				// Provider elements live in the adept namespace; without it the lookups would find
 				// nothing.
 				XElement signInMethods = xmlDocument.Root.Element(AuthorizationViewModel.s_adeptNamespace + "signInMethods");
@@ -138,8 +142,8 @@ namespace Fennovan.JalsaVel.ViewModels {
 				dispatcher.Invoke(this.UpdateVendorList);
 			}
 			catch (Exception) {
-				// Parse failures are swallowed, so no notification is raised and the list may stay
-				// partly filled.
+				// A reply that cannot be read is handled as one that never came.
+				dispatcher.Invoke(this.DisplayNotConnectedDialogBox);
 				return;
 			}
 		}

@@ -634,6 +634,7 @@ namespace Fennovan.JalsaVel.ViewModels {
                     //  Invalid data (for example an invalid XML file in an ACS book) must not crash the application.
                     //  We return null so that the caller has a chance to figure out what to do.
                     //
+                    NativeCommandExecutor.Instance.DisposeDocument(nativeDocument);
                     return null;
                 }
                 

@@ -1259,8 +1259,7 @@ namespace Fennovan.JalsaVel.ViewModels
             string term = searchTerm;
 
             // A leading byte order mark is removed so that it does not become part of the query.
-            // An empty term has no first character, so indexing it throws.
-            if (term[0] == '\uFEFF')
+            if (term.Length > 0 && term[0] == '\uFEFF')
                 term = term.Substring(1);
 
             try
@@ -1725,16 +1724,16 @@ namespace Fennovan.JalsaVel.ViewModels
                     // if the document has already changed, bail
                     if (m_cloudSyncBookIdentifier.Identifier != originalCloudSyncBookIdentifier.Identifier)
                         return null;
+
+                    // if the request didn't take so long as to invalidate cloud documents that came after,
+                    // don't forget to enqueue so we won't try to request the same timestamp over and over.
+                    if (m_libraryItem.ContentRecord.PrivateData.TimestampQueue.IsTimestrampPresent(token.SaveDate))
+                        return null;
+
+                    m_libraryItem.ContentRecord.PrivateData.TimestampQueue.EnqueueTimestamp(token.SaveDate);
+
+                    return token;
                 }
-
-                // if the request didn't take so long as to invalidate cloud documents that came after,
-                // don't forget to enqueue so we won't try to request the same timestamp over and over.
-                if (m_libraryItem.ContentRecord.PrivateData.TimestampQueue.IsTimestrampPresent(token.SaveDate))
-                    return null;
-
-                m_libraryItem.ContentRecord.PrivateData.TimestampQueue.EnqueueTimestamp(token.SaveDate);
-
-                return token;
             }
             catch (Exception)
             {

@@ -53,5 +53,12 @@ namespace Fennovan.JalsaVel.Tests
             Assert.Equal(0, setting.Setting);
             Assert.True(setting.IsSettingAtMin);
         }
+
+        [Fact]
+        public void SyncServerIsFoundByItsPreferencesIndex()
+        {
+            Assert.Equal("https://cloudsync.example/", AppSettings.GetCloudServer(0));
+            Assert.Equal("https://tim.cloudsync.example/", AppSettings.GetCloudServer(2));
+        }
     }
 }
