@@ -108,7 +108,7 @@ namespace Fennovan.JalsaVel.DocumentDescription
             XElement contentElement = element.Element(DocumentXmlNamespaces.AnnotationsNamespace + c_contentName);
             if (contentElement != null)
             {
-                contentDateElement = contentElement.Element(DocumentXmlNamespaces.DublinCodeNamespace + c_dateName);
+                contentDateElement = contentElement.Element(DocumentXmlNamespaces.DublinCoreNamespace + c_dateName);
                 XElement contentTextElement = contentElement.Element(DocumentXmlNamespaces.AnnotationsNamespace + c_textName);
                 if (contentTextElement != null)
                 {
@@ -117,7 +117,7 @@ namespace Fennovan.JalsaVel.DocumentDescription
             }
 
             // An unreadable date becomes null instead of failing the load.
-            m_date = ConvertValueToDateTime(element.Element(DocumentXmlNamespaces.DublinCodeNamespace + c_dateName));
+            m_date = ConvertValueToDateTime(element.Element(DocumentXmlNamespaces.DublinCoreNamespace + c_dateName));
             m_start = start;
             m_end = end;
             m_excerpt = excerpt;
@@ -168,14 +168,14 @@ namespace Fennovan.JalsaVel.DocumentDescription
         {
             return new XElement(DocumentXmlNamespaces.AnnotationsNamespace + c_rootName,
                 // Annotations use DC:date, not dp:lastModified
-                new XElement(DocumentXmlNamespaces.DublinCodeNamespace + c_dateName, Date.HasValue ? Date.Value.ToString() : ""),
+                new XElement(DocumentXmlNamespaces.DublinCoreNamespace + c_dateName, Date.HasValue ? Date.Value.ToString() : ""),
                 new XElement(DocumentXmlNamespaces.AnnotationsNamespace + c_targetName,
                     new XElement(DocumentXmlNamespaces.AnnotationsNamespace + c_fragmentName,
                         new XAttribute(c_startName, Start),
                         new XAttribute(c_endName, End != null ? End : ""),
                         new XElement(DocumentXmlNamespaces.AnnotationsNamespace + c_textName, Excerpt))),
                 new XElement(DocumentXmlNamespaces.AnnotationsNamespace + c_contentName,
-                    new XElement(DocumentXmlNamespaces.DublinCodeNamespace + c_dateName, ContentDate.HasValue ? ContentDate.Value.ToString() : ""),
+                    new XElement(DocumentXmlNamespaces.DublinCoreNamespace + c_dateName, ContentDate.HasValue ? ContentDate.Value.ToString() : ""),
                     new XElement(DocumentXmlNamespaces.AnnotationsNamespace + c_textName, Content)));
         }
 

@@ -201,13 +201,13 @@ namespace Fennovan.JalsaVel.DocumentDescription
 		{
 			XElement root = new XElement(DocumentXmlNamespaces.AnnotationsNamespace + "annotationSet",
 				new XAttribute(XNamespace.Xmlns + DocumentXmlNamespaces.XhtmlPrefix, DocumentXmlNamespaces.XhtmlUrl),
-				new XAttribute(XNamespace.Xmlns + DocumentXmlNamespaces.DublinCodePrefix, DocumentXmlNamespaces.DublinCodeUrl),
+				new XAttribute(XNamespace.Xmlns + DocumentXmlNamespaces.DublinCorePrefix, DocumentXmlNamespaces.DublinCoreUrl),
 				new XAttribute("xmlns", DocumentXmlNamespaces.AnnotationsUrl),
 				new XElement(DocumentXmlNamespaces.AnnotationsNamespace + "publication",
-					new XElement(DocumentXmlNamespaces.DublinCodeNamespace + "title", ""),
-					new XElement(DocumentXmlNamespaces.DublinCodeNamespace + "creator", ""),
-					new XElement(DocumentXmlNamespaces.DublinCodeNamespace + "publisher", ""),
-					new XElement(DocumentXmlNamespaces.DublinCodeNamespace + "identifier", "")));
+					new XElement(DocumentXmlNamespaces.DublinCoreNamespace + "title", ""),
+					new XElement(DocumentXmlNamespaces.DublinCoreNamespace + "creator", ""),
+					new XElement(DocumentXmlNamespaces.DublinCoreNamespace + "publisher", ""),
+					new XElement(DocumentXmlNamespaces.DublinCoreNamespace + "identifier", "")));
             m_annotations.ForEach(a => root.Add(a.GetXElement()));
 
 			try

@@ -87,8 +87,8 @@ namespace Fennovan.JalsaVel.DocumentDescription
 
 			XElement root = XDocument.Load(m_filename).Root;
 
-			XElement addDataElement = GetDataElement(root, c_addDateName);
-			m_addDate = XmlConvert.ToDateTime(addDataElement.Value, XmlDateTimeSerializationMode.RoundtripKind);
+			XElement addDateElement = GetDataElement(root, c_addDateName);
+			m_addDate = XmlConvert.ToDateTime(addDateElement.Value, XmlDateTimeSerializationMode.RoundtripKind);
 
 			XElement contentElement = GetDataElement(root, c_contentName);
 			XAttribute hrefAttribute = contentElement.Attribute(c_hrefAttribute);
@@ -135,18 +135,18 @@ namespace Fennovan.JalsaVel.DocumentDescription
 
 		private XElement GetDataElement(XElement root, string xmlName)
 		{
-			XElement lastModElement = root.Element(DocumentXmlNamespaces.DigitalPublishingNamespace + xmlName);
-			if (lastModElement == null)
+			XElement dataElement = root.Element(DocumentXmlNamespaces.DigitalPublishingNamespace + xmlName);
+			if (dataElement == null)
 			{
 				throw new InvalidDataException(string.Format("A Content Record must have a \"{0}\" element in it.", xmlName));
 			}
-			return lastModElement;
+			return dataElement;
 		}
 
 		protected override void SaveFile()
 		{
 			XElement root = new XElement(DocumentXmlNamespaces.DigitalPublishingNamespace + "contentRecord",
-				new XAttribute(XNamespace.Xmlns + DocumentXmlNamespaces.DublinCodePrefix, DocumentXmlNamespaces.DublinCodeUrl),
+				new XAttribute(XNamespace.Xmlns + DocumentXmlNamespaces.DublinCorePrefix, DocumentXmlNamespaces.DublinCoreUrl),
 				new XAttribute(XNamespace.Xmlns + DocumentXmlNamespaces.DigitalEditionsPrefix, DocumentXmlNamespaces.DigitalEditionsUrl),
 				new XAttribute("xmlns", DocumentXmlNamespaces.DigitalPublishingUrl));
 			root.Add(new XElement(DocumentXmlNamespaces.DigitalPublishingNamespace + c_addDateName, XmlConvert.ToString(AddDate, XmlDateTimeSerializationMode.RoundtripKind)));

@@ -60,7 +60,7 @@ namespace Fennovan.JalsaVel.DocumentDescription
 
         public override XElement GetXElement(XNamespace ns)
         {
-            XNamespace dc = DocumentXmlNamespaces.DublinCodeNamespace;
+            XNamespace dc = DocumentXmlNamespaces.DublinCoreNamespace;
             return new XElement(ns + c_xmlName,
                 new XElement(dc + c_titleName, m_title),
                 new XElement(dc + c_creatorName, m_author),
@@ -79,7 +79,7 @@ namespace Fennovan.JalsaVel.DocumentDescription
 
         private static string GetElementValue(XElement element, string name)
         {
-            XElement child = element.Element(DocumentXmlNamespaces.DublinCodeNamespace + name);
+            XElement child = element.Element(DocumentXmlNamespaces.DublinCoreNamespace + name);
             return child != null ? child.Value : string.Empty;
         }
 

@@ -1,5 +1,4 @@
 using System.Xml.Linq;
-using XmlNamespace = System.Xml.Linq.XNamespace;
 
 namespace Fennovan.JalsaVel.DocumentDescription
 {
@@ -16,7 +15,7 @@ namespace Fennovan.JalsaVel.DocumentDescription
         /// </summary>
         private const string c_digitalPublishingUrl = "http://ns.adobe.com/digitalpublishing";
         private const string c_digitalEditionsUrl = "http://ns.adobe.com/digitaleditions";
-        private const string c_dublinCodeUrl = "http://purl.org/dc/elements/1.1/";
+        private const string c_dublinCoreUrl = "http://purl.org/dc/elements/1.1/";
         private const string c_annotationUrl = "http://ns.adobe.com/digitaleditions/annotations";
 
         // URL prefixes
@@ -25,13 +24,13 @@ namespace Fennovan.JalsaVel.DocumentDescription
         /// Prefixes only name the namespaces in written XML; matching is done by URL.
         /// </summary>
         private const string c_digitalEditionsPrefix = "de";
-        private const string c_dublinCodePrefix = "dc";
+        private const string c_dublinCorePrefix = "dc";
 
         // XML namespaces
-        private static readonly XmlNamespace s_dpNamespace;
-        private static readonly XmlNamespace s_dcNamespace;
-        private static readonly XmlNamespace s_deNamespace;
-        private static readonly XmlNamespace s_annotNamespace;
+        private static readonly XNamespace s_dpNamespace;
+        private static readonly XNamespace s_dcNamespace;
+        private static readonly XNamespace s_deNamespace;
+        private static readonly XNamespace s_annotNamespace;
 
         /// <summary>
         /// URL to the epub xhtml spec.
@@ -52,7 +51,7 @@ namespace Fennovan.JalsaVel.DocumentDescription
         /// <summary>
         /// Namespace of the digital publishing spec.
         /// </summary>
-        public static XmlNamespace DigitalPublishingNamespace
+        public static XNamespace DigitalPublishingNamespace
         {
             get { return s_dpNamespace; }
         }
@@ -68,27 +67,27 @@ namespace Fennovan.JalsaVel.DocumentDescription
         }
 
         /// <summary>
-        /// Namespace of the dublin code xhtml spec.
+        /// Namespace of the Dublin Core xhtml spec.
         /// </summary>
-        public static XmlNamespace DublinCodeNamespace
+        public static XNamespace DublinCoreNamespace
         {
             get { return s_dcNamespace; }
         }
 
-        public static string DublinCodeUrl
+        public static string DublinCoreUrl
         {
-            get { return c_dublinCodeUrl; }
+            get { return c_dublinCoreUrl; }
         }
 
-        public static string DublinCodePrefix
+        public static string DublinCorePrefix
         {
-            get { return c_dublinCodePrefix; }
+            get { return c_dublinCorePrefix; }
         }
 
         /// <summary>
         /// Namespace of the digital editions xhtml spec.
         /// </summary>
-        public static XmlNamespace DigitalEditionsNamespace
+        public static XNamespace DigitalEditionsNamespace
         {
             get { return s_deNamespace; }
         }
@@ -106,7 +105,7 @@ namespace Fennovan.JalsaVel.DocumentDescription
         /// <summary>
         /// Namespace of the annotations xhtml spec.
         /// </summary>
-        public static XmlNamespace AnnotationsNamespace
+        public static XNamespace AnnotationsNamespace
         {
             get { return s_annotNamespace; }
         }
@@ -125,7 +124,7 @@ namespace Fennovan.JalsaVel.DocumentDescription
             // from its URL constant.
             s_dpNamespace = c_digitalPublishingUrl;
             s_deNamespace = c_digitalEditionsUrl;
-            s_dcNamespace = c_dublinCodeUrl;
+            s_dcNamespace = c_dublinCoreUrl;
             s_annotNamespace = c_annotationUrl;
         }
     }
