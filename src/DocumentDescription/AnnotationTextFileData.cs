@@ -27,8 +27,7 @@ namespace Fennovan.JalsaVel.DocumentDescription
 
 			// Newlines are turned into spaces so each excerpt stays on a single line of the
 			// exported file.
-			string excerpt = annotation.GetName(viewModelDoc);
-			m_excerpt = excerpt.Replace('\n', ' ');
+			m_excerpt = annotation.GetName(viewModelDoc).Replace('\n', ' ');
 		}
 
 		/// <summary>

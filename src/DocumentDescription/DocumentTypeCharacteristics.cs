@@ -147,24 +147,24 @@ namespace Fennovan.JalsaVel.DocumentDescription
         /// <summary>
         /// Sets the main window controls based on the document type.
         /// </summary>
-        /// <param name="mainWindow">The main window.</param>
-        public abstract void SetMainWindowControls( IDocumentPage mainWindow );
+        /// <param name="documentPage">The document page.</param>
+        public abstract void SetMainWindowControls( IDocumentPage documentPage );
 
         /// <summary>
         /// Creates the image for a document.
         /// </summary>
         /// <param name="viewModel">The reader view model.</param>
-        /// <param name="mainWindow">The main window page.</param>
+        /// <param name="documentPage">The document page.</param>
         /// <param name="zoomManager">The manager that handles the zoom level of the current document.</param>
-        public abstract void CreateImage( ReaderViewModel viewModel, IDocumentPage mainWindow, ZoomManager zoomManager );
+        public abstract void CreateImage( ReaderViewModel viewModel, IDocumentPage documentPage, ZoomManager zoomManager );
 
         /// <summary>
         /// Handles the resizing of images.
         /// </summary>
         /// <param name="viewModel">Current view model</param>
-        /// <param name="mainWindow">Handle to the main document view</param>
+        /// <param name="documentPage">Handle to the main document view</param>
         /// <param name="zoomManager">The manager that handles the zoom level of the current document.</param>
-        public abstract void ResizeImage( ReaderViewModel viewModel, IDocumentPage mainWindow, ZoomManager zoomManager );
+        public abstract void ResizeImage( ReaderViewModel viewModel, IDocumentPage documentPage, ZoomManager zoomManager );
 
         /// <summary>
         /// Updates the rendering of the current page, as necessary.

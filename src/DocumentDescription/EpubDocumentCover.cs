@@ -90,22 +90,22 @@ namespace Fennovan.JalsaVel.DocumentDescription
             // Two characters beyond the reported size are reserved, and the full capacity is
             // passed so the native call knows the buffer limit.
             int size = NativeCommandExecutor.Instance.GetDocUrlSize(document);
-            StringBuilder coverUrlBuilder = new StringBuilder(size+2);
-            NativeCommandExecutor.Instance.GetDocUrl(document, coverUrlBuilder, coverUrlBuilder.Capacity);
+            StringBuilder documentUrlBuilder = new StringBuilder(size+2);
+            NativeCommandExecutor.Instance.GetDocUrl(document, documentUrlBuilder, documentUrlBuilder.Capacity);
             // A trailing slash is added so that only URLs inside the document, and not a sibling
             // prefix, pass the StartsWith check below.
-            string coverUrl = Uri.UnescapeDataString(coverUrlBuilder.ToString()) + "/";
+            string documentUrlPrefix = Uri.UnescapeDataString(documentUrlBuilder.ToString()) + "/";
             // Both images and text are requested, because any visible text on the first page
             // disqualifies a cover.
-            IntPtr displayElementListType = NativeCommandExecutor.Instance.CreateDisplayElementSet(renderer, (int)(DisplayElementType.IMAGE | DisplayElementType.TEXT));
-            int numImages = NativeCommandExecutor.Instance.GetNumDisplayElements(displayElementListType);
+            IntPtr displayElementSet = NativeCommandExecutor.Instance.CreateDisplayElementSet(renderer, (int)(DisplayElementType.IMAGE | DisplayElementType.TEXT));
+            int numElements = NativeCommandExecutor.Instance.GetNumDisplayElements(displayElementSet);
             WriteableBitmap bitmap = null;
 
             try
             {
-                for (int i = 0; i < numImages; i++)
+                for (int i = 0; i < numElements; i++)
                 {
-                    IntPtr displayElement = NativeCommandExecutor.Instance.GetDisplayElement(displayElementListType, i);
+                    IntPtr displayElement = NativeCommandExecutor.Instance.GetDisplayElement(displayElementSet, i);
                     int displayElementType = NativeCommandExecutor.Instance.GetDisplayElementType(displayElement);
                     if (displayElementType == (int)DisplayElementType.IMAGE)
                     {
@@ -115,14 +115,14 @@ namespace Fennovan.JalsaVel.DocumentDescription
                         // the document URL prefix.
                         string url = Uri.UnescapeDataString(buffer.ToString());
                         // An image that lives outside the document means there is no cover.
-                        if (!url.StartsWith(coverUrl))
+                        if (!url.StartsWith(documentUrlPrefix))
                         {
                             return null;
                         }
                         StringBuilder sb = new StringBuilder(url);
                         // Stripping the document prefix leaves the path relative to the document,
                         // which is the key GetStreamData expects.
-                        sb.Replace(coverUrl, "");
+                        sb.Replace(documentUrlPrefix, "");
                         url = sb.ToString();
 
                         //determine which supported method matches the given url
@@ -166,7 +166,7 @@ namespace Fennovan.JalsaVel.DocumentDescription
             {
                 // The element set is released on every exit path, including the early null returns
                 // inside the loop.
-                NativeCommandExecutor.Instance.DisposeDisplayElementSet(displayElementListType);
+                NativeCommandExecutor.Instance.DisposeDisplayElementSet(displayElementSet);
             }
 
             return bitmap;

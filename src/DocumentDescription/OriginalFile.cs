@@ -226,14 +226,14 @@ namespace Fennovan.JalsaVel.DocumentDescription
         protected void OpenFile(LibraryItem itemToOpen)
         {
             // Nothing happens when the item is not already in the library.
-            var value = m_viewModel.GetDocumentLibraryItem(itemToOpen);
+            var documentLibraryItem = m_viewModel.GetDocumentLibraryItem(itemToOpen);
             // If the item is already in the library, open it.
-            if (value != null)
+            if (documentLibraryItem != null)
             {
                 // The view switches only if the document page has accepted the item.
-                if (App.Instance.DocumentPage.OpenLibraryItem(value))
+                if (App.Instance.DocumentPage.OpenLibraryItem(documentLibraryItem))
                 {
-                    m_viewModel.NowReadingItem = value;
+                    m_viewModel.NowReadingItem = documentLibraryItem;
                     (App.Instance.MainWindow as NavigationWindow).NavigationService.Navigate(App.Instance.DocumentPage);
                 }
             }

@@ -180,11 +180,11 @@ namespace Fennovan.JalsaVel.DocumentDescription
                     {
                         // This is the largest vertical offset; for example an extent of 1200 with
                         // a viewport of 800 gives 400.
-                        double contentHeight = documentPage.ScrollViewerControl.ExtentHeight -
+                        double maxVerticalOffset = documentPage.ScrollViewerControl.ExtentHeight -
                                                documentPage.ScrollViewerControl.ViewportHeight;
 
                         // if the current position is at the bottom of the screen
-                        if (documentPage.ScrollViewerControl.VerticalOffset >= contentHeight
+                        if (documentPage.ScrollViewerControl.VerticalOffset >= maxVerticalOffset
                         )
                         {
                             // if the user is scrolling left at the boarder device the left scroll wheel keep the timer going

@@ -61,25 +61,25 @@ namespace Fennovan.JalsaVel.DocumentDescription
             m_pageScrollManager = new PageScrollManager();
         }
 
-        public override void SetMainWindowControls( IDocumentPage mainWindow )
+        public override void SetMainWindowControls( IDocumentPage documentPage )
         {
             // set a default margin and show zoom buttons
-            mainWindow.ChangeImageContainerMargin(null);
+            documentPage.ChangeImageContainerMargin(null);
             // PDF zooms by scaling the page, so the zoom buttons are shown.
-            mainWindow.ShowZoomButtons(true);
+            documentPage.ShowZoomButtons(true);
 
             // Unlike EPUB, the user's background color is ignored; the background is black in
             // night mode and white otherwise.
-            mainWindow.SetScrollViewerBackground(UserSettings.Instance.NightModeSetting.Setting ? Brushes.Black : Brushes.White);
+            documentPage.SetScrollViewerBackground(UserSettings.Instance.NightModeSetting.Setting ? Brushes.Black : Brushes.White);
         }
 
-    public override void CreateImage(ReaderViewModel viewModel, IDocumentPage mainWindow, ZoomManager zoomManager)
+    public override void CreateImage(ReaderViewModel viewModel, IDocumentPage documentPage, ZoomManager zoomManager)
     {
       // Image creation and resizing for PDF are both delegated to the zoom manager.
       zoomManager.InitializeImage();
     }
 
-        public override void ResizeImage(ReaderViewModel viewModel, IDocumentPage mainWindow, ZoomManager zoomManager)
+        public override void ResizeImage(ReaderViewModel viewModel, IDocumentPage documentPage, ZoomManager zoomManager)
         {
             zoomManager.ResizeImage();
         }

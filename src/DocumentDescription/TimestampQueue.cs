@@ -109,7 +109,7 @@ namespace Fennovan.JalsaVel.DocumentDescription
         /// </summary>
         /// <param name="timestamp">Timestamp to check for</param>
         /// <returns>True if the timestamp is present, false otherwise.</returns>
-        public bool IsTimestrampPresent(long timestamp)
+        public bool IsTimestampPresent(long timestamp)
         {
             lock (this)
             {

@@ -107,8 +107,8 @@ namespace Fennovan.JalsaVel.DocumentDescription
 			XElement filenameElement = root.Element(c_filenameName);
 			m_filename = filenameElement.Value;
 
-			XElement addDataElement = root.Element(c_addDataName);
-			m_addDate = XmlConvert.ToDateTime(addDataElement.Value, XmlDateTimeSerializationMode.RoundtripKind);
+			XElement addDateElement = root.Element(c_addDateName);
+			m_addDate = XmlConvert.ToDateTime(addDateElement.Value, XmlDateTimeSerializationMode.RoundtripKind);
 
 			XElement originalFilenameElement = root.Element(c_originalFilenameName);
 			// The original filename is optional on load and stays null when the element is absent.
@@ -180,7 +180,7 @@ namespace Fennovan.JalsaVel.DocumentDescription
 			XName rootName = "UnloadedDocumentRecord";
 			XElement root = new XElement(rootName,
 				new XElement(c_filenameName, m_filename),
-				new XElement(c_addDataName, XmlConvert.ToString(m_addDate, XmlDateTimeSerializationMode.RoundtripKind)),
+				new XElement(c_addDateName, XmlConvert.ToString(m_addDate, XmlDateTimeSerializationMode.RoundtripKind)),
 				new XElement(c_loadResultName, (int)m_docLoadResult),
 				new XElement(c_originalFilenameName, m_originalFilename),
 				m_originalTimestamp.HasValue ? new XElement(c_originalTimestampName, m_originalTimestamp.Value.Ticks.ToString()) : null,
@@ -220,7 +220,7 @@ namespace Fennovan.JalsaVel.DocumentDescription
 		private const string c_unloadedDocRecordExtension = ".xml";
 
 		private const string c_filenameName = "Filename";
-		private const string c_addDataName = "AddDate";
+		private const string c_addDateName = "AddDate";
 		private const string c_loadResultName = "LoadResult";
 		private const string c_originalFilenameName = "OriginalFilename";
 		private const string c_originalTimestampName = "OriginalTimestamp";

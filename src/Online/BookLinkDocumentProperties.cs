@@ -76,7 +76,7 @@ namespace Fennovan.JalsaVel.Online
 			throw new NotImplementedException();
 		}
 
-		public override void CreateImage(ReaderViewModel viewModel, IDocumentPage mainWindow, ZoomManager zoomManager)
+		public override void CreateImage(ReaderViewModel viewModel, IDocumentPage documentPage, ZoomManager zoomManager)
 		{
 			throw new NotImplementedException();
 		}
@@ -111,11 +111,11 @@ namespace Fennovan.JalsaVel.Online
 		{
 		}
 
-		public override void ResizeImage(ReaderViewModel viewModel, IDocumentPage mainWindow, ZoomManager zoomManager)
+		public override void ResizeImage(ReaderViewModel viewModel, IDocumentPage documentPage, ZoomManager zoomManager)
 		{
 		}
 
-		public override void SetMainWindowControls(IDocumentPage mainWindow)
+		public override void SetMainWindowControls(IDocumentPage documentPage)
 		{
 		}
 

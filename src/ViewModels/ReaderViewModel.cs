@@ -1727,7 +1727,7 @@ namespace Fennovan.JalsaVel.ViewModels
 
                     // if the request didn't take so long as to invalidate cloud documents that came after,
                     // don't forget to enqueue so we won't try to request the same timestamp over and over.
-                    if (m_libraryItem.ContentRecord.PrivateData.TimestampQueue.IsTimestrampPresent(token.SaveDate))
+                    if (m_libraryItem.ContentRecord.PrivateData.TimestampQueue.IsTimestampPresent(token.SaveDate))
                         return null;
 
                     m_libraryItem.ContentRecord.PrivateData.TimestampQueue.EnqueueTimestamp(token.SaveDate);

@@ -41,7 +41,7 @@ namespace Fennovan.JalsaVel.Tests
                 Assert.Equal(150, reloaded.PrivateData.TotalTimeSpent);
                 // A book read before keeps its first read date.
                 Assert.Equal(1000L, reloaded.PrivateData.FirstReadDate);
-                Assert.True(reloaded.PrivateData.TimestampQueue.IsTimestrampPresent(555));
+                Assert.True(reloaded.PrivateData.TimestampQueue.IsTimestampPresent(555));
             }
             finally
             {
