@@ -61,7 +61,7 @@ namespace Fennovan.JalsaVel.NetMessaging
 		public void InnerCheckMessages(object isManualCheckObj)
 		{
 			var isManualCheck = Convert.ToBoolean(isManualCheckObj);
-			var highestMessage = (ServerMessage)null;
+			ServerMessage highestMessage = null;
 
 			//	Do not run twice at the same time because we're checking/modifiying a shared resource (Fennovan.JalsaVel.Settings.PersistentSettings !)
 			lock (this)
@@ -184,8 +184,7 @@ namespace Fennovan.JalsaVel.NetMessaging
 
 			try
 			{
-				var messageList = s_messageDeserializer.ReadObject(res.GetResponseStream()) as IEnumerable<ServerMessage>;
-				return messageList;
+				return s_messageDeserializer.ReadObject(res.GetResponseStream()) as IEnumerable<ServerMessage>;
 			}
 			catch (Exception)	//	Invalid message string received from the server
 			{

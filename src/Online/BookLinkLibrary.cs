@@ -116,16 +116,16 @@ namespace Fennovan.JalsaVel.Online
         /// <summary>
         /// Gets complete file path (local path)
         /// </summary>
-        /// <param name="unique_id"></param>
+        /// <param name="bookId"></param>
         /// <returns>Will return null if the unique id is not valid</returns>
-	    public string GetBookLinkRecordFilePath(string unique_id)
+	    public string GetBookLinkRecordFilePath(string bookId)
 	    {
 	        // Blank ids map to null, and BookLinkExists then reports false because
 	        // File.Exists(null) is false.
-	        if (string.IsNullOrWhiteSpace(unique_id))
+	        if (string.IsNullOrWhiteSpace(bookId))
 	            return null;
 
-            string filePath = Path.Combine(AppSettings.BookLinkRecordsPath, unique_id + BookLinkRecordFileExt);
+            string filePath = Path.Combine(AppSettings.BookLinkRecordsPath, bookId + BookLinkRecordFileExt);
             if (!IsInsideFolder(AppSettings.BookLinkRecordsPath, filePath))
                 return null;
 
@@ -150,14 +150,14 @@ namespace Fennovan.JalsaVel.Online
         /// <summary>
         /// Verifies if the BookLink is already registered
         /// </summary>
-        /// <param name="unique_id"></param>
+        /// <param name="bookId"></param>
         /// <returns>True if the BookLink is already registered</returns>
-        public bool BookLinkExists(string unique_id)
+        public bool BookLinkExists(string bookId)
         {
             // File.Exists does not throw on bad paths, so this catch only guards path building.
             try
             {
-                return File.Exists(GetBookLinkRecordFilePath(unique_id));
+                return File.Exists(GetBookLinkRecordFilePath(bookId));
             }
             catch
             {
@@ -179,9 +179,9 @@ namespace Fennovan.JalsaVel.Online
                 // The record is deleted before the cover, so a failing cover delete returns false
                 // with the record already removed.
                 File.Delete(filePath);
-	            string iconPath = bookLinkRecord.CoverPhotoFilePath;
-                if (!string.IsNullOrWhiteSpace(iconPath) && File.Exists(iconPath))
-                    File.Delete(iconPath);
+	            string coverPhotoFilePath = bookLinkRecord.CoverPhotoFilePath;
+                if (!string.IsNullOrWhiteSpace(coverPhotoFilePath) && File.Exists(coverPhotoFilePath))
+                    File.Delete(coverPhotoFilePath);
 	        }
 	        catch
 	        {
@@ -191,18 +191,18 @@ namespace Fennovan.JalsaVel.Online
 	    }
 
         /// <summary>
-        /// Gets the registered BookLinkInfo based on unique_id. 
+        /// Gets the registered BookLinkInfo based on bookId. 
         /// Will return null (but not throw) if requested BookLink is not registered.
         /// </summary>
-        /// <param name="unique_id"></param>
+        /// <param name="bookId"></param>
         /// <returns></returns>
-        public BookLinkRecord GetBookLink(string unique_id)
+        public BookLinkRecord GetBookLink(string bookId)
         {
-            Util.IfNullThrow(unique_id);
+            Util.IfNullThrow(bookId);
 
 			try
 			{
-                string filePath = GetBookLinkRecordFilePath(unique_id);
+                string filePath = GetBookLinkRecordFilePath(bookId);
 		        if (!File.Exists(filePath))
 		            return null;
 

@@ -15,7 +15,7 @@ namespace Fennovan.JalsaVel.Online
 	/// </summary>
     public class BookLinkLibraryItem : LibraryItem
     {
-        private readonly BookLinkRecord m_Record;
+        private readonly BookLinkRecord m_record;
         private static readonly BitmapImage s_errorImage;
 
 	    /// <summary>
@@ -30,22 +30,22 @@ namespace Fennovan.JalsaVel.Online
             : base(new BookLinkDocumentProperties())
         {
 			Util.IfNullThrow(record);
-            m_Record = record;
+            m_record = record;
         }
 
         public BookLinkRecord Record 
         { 
-            get { return m_Record; }
+            get { return m_record; }
         }
 
         public override DateTime AddDate
         {
-            get { return m_Record.DateAdded; }
+            get { return m_record.DateAdded; }
         }
 
         public override String Author
         {
-            get { return m_Record.Data.author; }
+            get { return m_record.Data.author; }
         }
 
         public override ImageSource CoverImage
@@ -53,13 +53,13 @@ namespace Fennovan.JalsaVel.Online
             get
             {
                 // Items with no downloaded cover show the shared error image.
-                if (string.IsNullOrEmpty(m_Record.CoverPhotoFilePath))
+                if (string.IsNullOrEmpty(m_record.CoverPhotoFilePath))
                     return s_errorImage;
 
                 var source = new BitmapImage();
 
                 source.BeginInit();
-                source.UriSource = new Uri(m_Record.CoverPhotoFilePath);
+                source.UriSource = new Uri(m_record.CoverPhotoFilePath);
                 // OnLoad reads the whole file at EndInit and releases it, so the cover file can
                 // later be deleted while shown; a new bitmap is built on each get.
                 source.CacheOption = BitmapCacheOption.OnLoad;
@@ -81,7 +81,7 @@ namespace Fennovan.JalsaVel.Online
 
         public override String Name
         {
-            get { return m_Record.Data.title; }
+            get { return m_record.Data.title; }
         }
 
         public override string OriginalFilename
@@ -105,8 +105,7 @@ namespace Fennovan.JalsaVel.Online
         /// </summary>
         protected override void DeleteFile()
         {
-			var lib = new BookLinkLibrary();
-			lib.DeleteBookLink(m_Record);
+			new BookLinkLibrary().DeleteBookLink(m_record);
         }
 
         protected override void SaveFile()

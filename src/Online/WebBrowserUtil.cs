@@ -36,24 +36,24 @@ namespace Fennovan.JalsaVel.Online
 		{
 			try
 			{
-				int iebrowserVer = GetInstalledIEVersion();
+				int ieMajorVersion = GetInstalledIEVersion();
 				int regValue;
 
 				// Each emulation value is the one matching that IE major version, and 11 or newer
 				// all get 11001; unknown versions (-1) fall to 7000.
-				if (iebrowserVer >= 11)
+				if (ieMajorVersion >= 11)
 				{
 					regValue = 11001;
 				}
-				else if (iebrowserVer == 10)
+				else if (ieMajorVersion == 10)
 				{
 					regValue = 10001;
 				}
-				else if (iebrowserVer == 9)
+				else if (ieMajorVersion == 9)
 				{
 					regValue = 9999;
 				}
-				else if (iebrowserVer == 8)
+				else if (ieMajorVersion == 8)
 				{
 					regValue = 8888;
 				}
@@ -63,11 +63,11 @@ namespace Fennovan.JalsaVel.Online
 				}
 
 				// CreateSubKey opens the key for writing, and creates it when it does not exist yet.
-				RegistryKey Regkey = Registry.CurrentUser.CreateSubKey("SOFTWARE\\Microsoft\\Internet Explorer\\Main\\FeatureControl\\FEATURE_BROWSER_EMULATION");
+				RegistryKey regKey = Registry.CurrentUser.CreateSubKey("SOFTWARE\\Microsoft\\Internet Explorer\\Main\\FeatureControl\\FEATURE_BROWSER_EMULATION");
 
 				// The value is keyed by this process's exe name under the current user only.
-				Regkey.SetValue(Process.GetCurrentProcess().ProcessName + ".exe", regValue, RegistryValueKind.DWord);
-				Regkey.Close();
+				regKey.SetValue(Process.GetCurrentProcess().ProcessName + ".exe", regValue, RegistryValueKind.DWord);
+				regKey.Close();
 				return true;
 			}
 			catch

@@ -98,8 +98,8 @@ namespace Fennovan.JalsaVel.SyncAndAnalytics
         {
             lock (this)
             {
-                List<FileInfo> readyToUploadFiles = AnalyticsDataFile.GetAllAnalyticsFiles();
-                foreach (FileInfo file in readyToUploadFiles)
+                List<FileInfo> analyticsFiles = AnalyticsDataFile.GetAllAnalyticsFiles();
+                foreach (FileInfo file in analyticsFiles)
                 {
                     try
                     {
@@ -198,22 +198,22 @@ namespace Fennovan.JalsaVel.SyncAndAnalytics
                 foreach (AnalyticsDataFile dataFile in readyToUploadFiles)
                 {
                     dataFile.Write(accessToken, dataContainer.MainWindowActualHeight, dataContainer.MainWindowActualWidth);
-                    bool didUploadSuccessfully = false;
+                    bool shouldDeleteFile = false;
                     bool isSessionExpired;
 
                     // A failed upload adds to the file's persisted failure count. After
                     // c_maxNumberOfFailures (3) failures the file is treated as done and deleted,
                     // so a file the server keeps rejecting cannot pile up.
                     if (dataFile.Upload(dataUrl, rsaKeyInfo.Value, out isSessionExpired))
-                        didUploadSuccessfully = true;
+                        shouldDeleteFile = true;
                     else
                     {
                         m_fileTable.IncreaseNumFailuresForFile(dataFile.Filename);
                         if (m_fileTable.GetNumFailuresForFile(dataFile.Filename) >= c_maxNumberOfFailures)
-                            didUploadSuccessfully = true;
+                            shouldDeleteFile = true;
                     }
 
-                    if (didUploadSuccessfully)
+                    if (shouldDeleteFile)
                     {
                         try
                         {

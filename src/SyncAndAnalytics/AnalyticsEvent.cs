@@ -53,14 +53,12 @@ namespace Fennovan.JalsaVel.SyncAndAnalytics
                 propDictionary.Add(d.Name, d.GenerateJsonAnalyticsProperty());
             });
 
-            JsonAnalyticsEvent jsonAnalyticsEvent = new JsonAnalyticsEvent()
+            return new JsonAnalyticsEvent()
             {
                 EventName = this.EventName,
                 Timestamp = AppSettings.ConvertDateTimeToUnixTimestamp(this.m_timestamp),
                 Properties = propDictionary
             };
-
-            return jsonAnalyticsEvent;
         }
 
         #endregion

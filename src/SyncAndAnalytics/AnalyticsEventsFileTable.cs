@@ -56,11 +56,11 @@ namespace Fennovan.JalsaVel.SyncAndAnalytics
                     if (numAttr == null)
                         throw new InvalidDataException("One of the \"item\" nodes in the AnalyticsEventsFileTable is missing the \"num\" attribute.");
 
-                    int num;
-                    if (!Int32.TryParse(numAttr.Value, out num))
+                    int failureCount;
+                    if (!Int32.TryParse(numAttr.Value, out failureCount))
                         throw new InvalidDataException("One of the \"item\" nodes in the AnalyticsEventsFileTable contains a \"num\" attribute that cannot be parsed.");
 
-                    m_fileTable.Add(filenameAttr.Value, num);
+                    m_fileTable.Add(filenameAttr.Value, failureCount);
                 }
             }
             catch (Exception)

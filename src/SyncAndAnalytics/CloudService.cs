@@ -116,12 +116,12 @@ namespace Fennovan.JalsaVel.SyncAndAnalytics
             request.Method = @"POST";
             request.ContentType = @"application/x-www-form-urlencoded";
 
-            Stream inStream = request.GetRequestStream();
+            Stream requestStream = request.GetRequestStream();
 
             byte[] bytes = parameters.GeneratePostData();
 
-            inStream.Write(bytes, 0, bytes.Length);
-            inStream.Close();
+            requestStream.Write(bytes, 0, bytes.Length);
+            requestStream.Close();
 
             return request;
         }
