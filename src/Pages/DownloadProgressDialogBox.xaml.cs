@@ -23,7 +23,7 @@ namespace Fennovan.JalsaVel.Pages
         /// Meant to be subscribed to the WebClient's DownloadProgressChanged event;
         /// ProgressPercentage runs 0 to 100, matching the progress bar's range in the markup.
         /// </summary>
-        public void OnDonwloadProgress(object sender, DownloadProgressChangedEventArgs e)
+        public void OnDownloadProgress(object sender, DownloadProgressChangedEventArgs e)
         {
             DownloadProgressBar.Value = e.ProgressPercentage;
         }

@@ -22,7 +22,7 @@ namespace Fennovan.JalsaVel.Pages
 
         bool ShouldProcessShowItemInfoCommand();
 
-        bool ShouldProcessOpenAscmFileCommand();
+        bool ShouldProcessOpenAcsmFileCommand();
 
         void CloseNowReadingPanel();
 

@@ -683,8 +683,8 @@ namespace Fennovan.JalsaVel.Pages {
         return LibraryThumbnailList.SelectedItem as DocumentDescription.DocumentListBoxItem;
     }
 
-    public Boolean ShouldProcessOpenAscmFileCommand() {
-      return m_currentMode.ShouldProcessOpenAscmFileCommand();
+    public Boolean ShouldProcessOpenAcsmFileCommand() {
+      return m_currentMode.ShouldProcessOpenAcsmFileCommand();
     }
 
     public Boolean ShouldProcessAddBookCommand() {

@@ -52,7 +52,7 @@ namespace Fennovan.JalsaVel.Pages
             webClient.DownloadFileCompleted += OnInstallerDownloadCompleted;
             m_downloadProgressDialogBox = new DownloadProgressDialogBox(webClient, "UpdateDownloadProgressTitle", "UpdateDownloadProgressMessage");
             m_downloadProgressDialogBox.Owner = App.Instance.MainWindow;
-            webClient.DownloadProgressChanged += m_downloadProgressDialogBox.OnDonwloadProgress;
+            webClient.DownloadProgressChanged += m_downloadProgressDialogBox.OnDownloadProgress;
             webClient.DownloadFileAsync(uri, m_installerPath);
             m_downloadProgressDialogBox.ShowDialog();
         }

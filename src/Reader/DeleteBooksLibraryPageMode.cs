@@ -33,7 +33,7 @@ namespace Fennovan.JalsaVel.Reader
         /// but will cause a return to the Library page mode.
         /// </summary>
         /// <returns>true if should process the command, in this case recovering the library page mode in the process; false otherwise</returns>
-        public override bool ShouldProcessOpenAscmFileCommand()
+        public override bool ShouldProcessOpenAcsmFileCommand()
         {
             // Each override asserts the mode in debug builds only; in release builds a wrong-mode
             // call just falls through to the return value.

@@ -141,7 +141,7 @@ namespace Fennovan.JalsaVel.Reader
             m_downloadProgressDialogBox.Owner = App.Instance.MainWindow;
 
             // Install the event handler for the progress dialog box
-            webClient.DownloadProgressChanged += m_downloadProgressDialogBox.OnDonwloadProgress;
+            webClient.DownloadProgressChanged += m_downloadProgressDialogBox.OnDownloadProgress;
 
             // Fire the download the file
             webClient.DownloadFileAsync(uri, m_originalFile.Filename);

@@ -32,14 +32,14 @@ namespace Fennovan.JalsaVel.Reader
                                                                     m_contentRecordChanged, m_contentRecordRemoved, m_thumbnailChanged);
         }
 
-        public void SetAcquisitionMethodType(AcquisitionMethodType acquistionMethodType)
+        public void SetAcquisitionMethodType(AcquisitionMethodType acquisitionMethodType)
         {
-            m_acquistionMethodType = acquistionMethodType;
+            m_acquisitionMethodType = acquisitionMethodType;
         }
 
         public void ResetAcquisitionMethodType()
         {
-            m_acquistionMethodType = null;
+            m_acquisitionMethodType = null;
         }
 
         /// <summary>
@@ -70,7 +70,7 @@ namespace Fennovan.JalsaVel.Reader
             var locator = (ViewModelLocator)App.Instance.FindResource("viewModelLocator");
             // With no acquisition type set, for example when content arrives outside FulfillFile,
             // the book is recorded as sideloaded.
-            m_lastFulfilledLibraryItem = locator.LibraryViewModel.AddNewBook(uri, fileInfo, m_acquistionMethodType != null ? (AcquisitionMethodType)m_acquistionMethodType : AcquisitionMethodType.Sideload, true);
+            m_lastFulfilledLibraryItem = locator.LibraryViewModel.AddNewBook(uri, fileInfo, m_acquisitionMethodType != null ? (AcquisitionMethodType)m_acquisitionMethodType : AcquisitionMethodType.Sideload, true);
         }
 
         private void LibraryLoaded(System.IntPtr library)
@@ -105,6 +105,6 @@ namespace Fennovan.JalsaVel.Reader
         private NativeCommandExecutor.ThumbnailChanged m_thumbnailChanged;
         private readonly System.IntPtr m_library;
         private LibraryItem m_lastFulfilledLibraryItem;
-        private AcquisitionMethodType? m_acquistionMethodType;
+        private AcquisitionMethodType? m_acquisitionMethodType;
     }
 }

@@ -25,7 +25,7 @@ namespace Fennovan.JalsaVel.Reader
 
         #region Command Processing
 
-        public abstract bool ShouldProcessOpenAscmFileCommand();
+        public abstract bool ShouldProcessOpenAcsmFileCommand();
 
         public abstract bool ShouldProcessAddBookCommand();
 
@@ -96,7 +96,7 @@ namespace Fennovan.JalsaVel.Reader
 
         #region Command Processing
 
-        public override bool ShouldProcessOpenAscmFileCommand()
+        public override bool ShouldProcessOpenAcsmFileCommand()
         {
             return true;
         }

@@ -419,7 +419,7 @@ namespace Fennovan.JalsaVel.ViewModels {
 
         public void PerformOpenAcsmFileCommand()
         {
-            if (!m_libraryPage.ShouldProcessOpenAscmFileCommand()) {
+            if (!m_libraryPage.ShouldProcessOpenAcsmFileCommand()) {
                 return;
             }
 
