@@ -92,13 +92,13 @@ namespace Fennovan.JalsaVel.Reader
         {
             // Registered on the Window class so every window handles the general commands without
             // its own bindings.
-            CommandBinding exitBinding = new CommandBinding((System.Windows.Input.ICommand)GeneralCommands.ExitCommand, this.PerformExit, this.CanPerformGeneralCommand);
+            CommandBinding exitBinding = new CommandBinding(GeneralCommands.ExitCommand, this.PerformExit, this.CanPerformGeneralCommand);
             CommandManager.RegisterClassCommandBinding(typeof(Window), exitBinding);
 
-            CommandBinding helpBinding = new CommandBinding((System.Windows.Input.ICommand)GeneralCommands.HelpCommand, this.PerformHelp, this.CanPerformGeneralCommand);
+            CommandBinding helpBinding = new CommandBinding(GeneralCommands.HelpCommand, this.PerformHelp, this.CanPerformGeneralCommand);
             CommandManager.RegisterClassCommandBinding(typeof(Window), helpBinding);
 
-            CommandBinding aboutBinding = new CommandBinding((System.Windows.Input.ICommand)GeneralCommands.AboutCommand, this.PerformAbout, this.CanPerformGeneralCommand);
+            CommandBinding aboutBinding = new CommandBinding(GeneralCommands.AboutCommand, this.PerformAbout, this.CanPerformGeneralCommand);
             CommandManager.RegisterClassCommandBinding(typeof(Window), aboutBinding);
         }
 
@@ -198,11 +198,10 @@ namespace Fennovan.JalsaVel.Reader
             try
             {
                 // Add Reader.dll's trace listeners to writing to its own text file
-                string traceFile = "ReaderTrace.log";
-                TextWriterTraceListener consoleTracer = new TextWriterTraceListener(
-          new FileStream(Path.Combine(AppSettings.TracePath, traceFile), FileMode.Create, FileAccess.Write));
+                TextWriterTraceListener fileTracer = new TextWriterTraceListener(
+          new FileStream(Path.Combine(AppSettings.TracePath, c_traceFile), FileMode.Create, FileAccess.Write));
                 Trace.Listeners.Clear();
-                Trace.Listeners.Add(consoleTracer);
+                Trace.Listeners.Add(fileTracer);
                 Trace.AutoFlush = true;
             }
             catch (System.Exception)

@@ -73,7 +73,7 @@ namespace Fennovan.JalsaVel.Reader
         {
             // Events bubbling from other elements are ignored, so only presses on the canvas
             // itself start a stroke.
-            if (sender != (object) m_drawSurface)
+            if (sender != m_drawSurface)
             {
                 return;
             }
@@ -99,7 +99,7 @@ namespace Fennovan.JalsaVel.Reader
         /// <param name="e">mouse move details</param>
         public override void OnMouseMove(object sender, MouseEventArgs e)
         {
-            if (sender != (object)m_drawSurface)
+            if (sender != m_drawSurface)
             {
                 return;
             }
@@ -121,7 +121,7 @@ namespace Fennovan.JalsaVel.Reader
         /// <param name="e"></param>
         public override void OnLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            if (sender != (object) m_drawSurface)
+            if (sender != m_drawSurface)
             {
                 return;
             }

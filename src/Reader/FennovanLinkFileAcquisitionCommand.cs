@@ -1,12 +1,8 @@
 #region Using directives
 
-#define TRACE_USING_DIRECTIVES
-
 using System;
 using System.Linq;
 using System.Windows.Threading;
-#if TRACE_USING_DIRECTIVES
-#endif
 using Fennovan.JalsaVel.ViewModels;
 using System.Windows;
 using System.Net;
@@ -166,7 +162,7 @@ namespace Fennovan.JalsaVel.Reader
             else
             {
                 // Open the file
-                Dispatcher.Invoke((Action)OpenDownloadedFile);
+                Dispatcher.Invoke(OpenDownloadedFile);
             }
         }
 

@@ -1,12 +1,8 @@
 #region Using directives
 
-#define TRACE_USING_DIRECTIVES
-
 using System.Linq;
 using System.Windows;
 using System.Windows.Threading;
-#if TRACE_USING_DIRECTIVES
-#endif
 using Fennovan.JalsaVel.DocumentDescription;
 using Fennovan.JalsaVel.Pages;
 using Fennovan.JalsaVel.ViewModels;

@@ -1,14 +1,10 @@
 #region Using directives
 
-#define TRACE_USING_DIRECTIVES
-
 using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Navigation;
 using System.Windows.Threading;
-#if TRACE_USING_DIRECTIVES
-#endif
 using Fennovan.JalsaVel.DocumentDescription;
 using Fennovan.JalsaVel.Pages;
 using Fennovan.JalsaVel.ViewModels;
@@ -67,15 +63,15 @@ namespace Fennovan.JalsaVel.Reader
 
             // Found nothing, but is there a fulfill argument string
             if (args.FulfillArguments == null || !args.FulfillArguments.IsValid) {
-                Dispatcher.Invoke((Action)ShowBookNotFound);
+                Dispatcher.Invoke(ShowBookNotFound);
                 return true; // processing is considered successful
             }
 
             // Execute the fulfill command
-            FennovanLinkFileAcquisitionCommand c = 
+            FennovanLinkFileAcquisitionCommand fulfillCommand = 
                 new FennovanLinkFulfillCommand(args.FulfillArguments, ViewModel, Dispatcher, IsInternalWebBrowsing, true);
-            if (!c.Execute()) {
-                Dispatcher.Invoke((Action) ShowFulfillmentCouldNotStart);
+            if (!fulfillCommand.Execute()) {
+                Dispatcher.Invoke(ShowFulfillmentCouldNotStart);
                 return false;
             }
 

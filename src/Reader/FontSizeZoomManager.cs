@@ -57,7 +57,7 @@ namespace Fennovan.JalsaVel.Reader
         {
             // The previous mode, if any, is passed so its check can be cleared; the new mode is
             // null.
-            m_documentPage.UpdateZoomModeCheck(previousZoomManager == null ? (ZoomModes?)null : previousZoomManager.ZoomMode, null);
+            m_documentPage.UpdateZoomModeCheck(previousZoomManager == null ? null : previousZoomManager.ZoomMode, null);
         }
 
         /// <summary>

@@ -15,12 +15,12 @@ namespace Fennovan.JalsaVel.Reader
         static GeneralCommands()
         {
             s_exitCommand = new RoutedCommand("ExitCommand", typeof(GeneralCommands));
-            KeyGesture exitAction = new KeyGesture(Key.F4, ModifierKeys.Alt);
-            s_exitCommand.InputGestures.Add(exitAction);
+            KeyGesture exitGesture = new KeyGesture(Key.F4, ModifierKeys.Alt);
+            s_exitCommand.InputGestures.Add(exitGesture);
 
             s_helpCommand = new RoutedCommand("HelpCommand", typeof(GeneralCommands));
-            KeyGesture helpAction = new KeyGesture(Key.F1);
-            s_helpCommand.InputGestures.Add(helpAction);
+            KeyGesture helpGesture = new KeyGesture(Key.F1);
+            s_helpCommand.InputGestures.Add(helpGesture);
 
             s_aboutCommand = new RoutedCommand("AboutCommand", typeof(GeneralCommands));
         }

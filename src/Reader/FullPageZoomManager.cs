@@ -118,7 +118,7 @@ namespace Fennovan.JalsaVel.Reader
             if (!double.TryParse(zoomLevelStr, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out zoomLevel))
             {
                 throw new ArgumentException(
-                    String.Format( "SwitchZoomLevel() was called with a string parameter that cannot be parsed as a double." ));
+                    "SwitchZoomLevel() was called with a string parameter that cannot be parsed as a double.");
             }
 
             // A negative result means the value is not an exact preset; there is no rounding to
@@ -224,9 +224,8 @@ namespace Fennovan.JalsaVel.Reader
         {
             if(this.ZoomMode != null)
             {
-                // Compares against enum value 0, so it only takes the fit-to-page path while
-                // FitToPage is that value. Preset and free zoom do not react to resize.
-                if(ZoomMode.Value == 0)
+                // Preset and free zoom do not react to resize.
+                if(ZoomMode.Value == ZoomModes.FitToPage)
                 {
                     this.SetZoomToFitToPage();
                 }
