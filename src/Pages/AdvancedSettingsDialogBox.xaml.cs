@@ -109,7 +109,7 @@ namespace Fennovan.JalsaVel.Pages
 
     public partial class AdvancedSettingsDialogBox : ReaderDialog
     {
-        private const int c_defaultServerIndex = 0;
+        private const int c_defaultTabIndex = 0;
         private readonly ISettingTab[] m_tabs;
         private int m_currentlyActiveTab;
         private int m_currentlyCheckedServer;
@@ -146,7 +146,7 @@ namespace Fennovan.JalsaVel.Pages
                                 new CloudServerChoice(AppSettings.GetCloudServer(1), TestSyncServerRadioButton),
                                 new CloudServerChoice(AppSettings.GetCloudServer(2), TimSyncServerRadioButton) };
             m_servers[PersistentSettings.Instance.AnalyticsServerIndex].SetChecked();
-            m_currentlyActiveTab = c_defaultServerIndex;
+            m_currentlyActiveTab = c_defaultTabIndex;
             // Only the first tab starts visible; the rest stay in their XAML state until selected.
             m_tabs[m_currentlyActiveTab].IsVisible = true;
             TabList.SelectedIndex = m_currentlyActiveTab;

@@ -107,8 +107,8 @@ namespace Fennovan.JalsaVel.Pages
                     lastPageNumberAsLong.ToString(), 
                     docItem.ContentRecord.PrivateData.PageCount.ToString());
 
-                long jitter = (long)(((double)lastPageNumberAsLong / (double)docItem.ContentRecord.PrivateData.PageCount) * 100.0);
-                ItemPercentageRun.Text = string.Format(App.GetString("PercentageMask"), jitter);
+                long percentage = (long)(((double)lastPageNumberAsLong / docItem.ContentRecord.PrivateData.PageCount) * 100.0);
+                ItemPercentageRun.Text = string.Format(App.GetString("PercentageMask"), percentage);
             }
         }
 

@@ -245,7 +245,7 @@ namespace Fennovan.JalsaVel.Pages
                 return;
             }
 
-            bool m_Silent = true;
+            bool silent = true;
 
             System.Reflection.FieldInfo fiComWebBrowser = typeof(WebBrowser).GetField("_axIWebBrowser2", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
             if (fiComWebBrowser != null)
@@ -253,7 +253,7 @@ namespace Fennovan.JalsaVel.Pages
                 object objComWebBrowser = fiComWebBrowser.GetValue(wb);
                 if (objComWebBrowser != null)
                 {
-                    objComWebBrowser.GetType().InvokeMember("Silent", System.Reflection.BindingFlags.SetProperty, null, objComWebBrowser, new object[] { m_Silent });
+                    objComWebBrowser.GetType().InvokeMember("Silent", System.Reflection.BindingFlags.SetProperty, null, objComWebBrowser, new object[] { silent });
                 }
             }
         }

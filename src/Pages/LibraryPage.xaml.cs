@@ -47,14 +47,14 @@ namespace Fennovan.JalsaVel.Pages {
       s_toggleViewListButtonImage = AppSettings.GetBitmapFromAssets("bttn_views_toggle_list_UP.png");
       Color? startColor = App.GetColor("LibraryBackgroundStartColor");
       Color? endColor = App.GetColor("LibraryBackgroundEndColor");
-      // When either colour resource is absent, s_thumbnailBrackground stays null.
+      // When either colour resource is absent, s_thumbnailBackground stays null.
       if (!startColor.HasValue || !endColor.HasValue)
         return;
-      s_thumbnailBrackground = new LinearGradientBrush();
-      s_thumbnailBrackground.StartPoint = new Point(0.5, 0);
-      s_thumbnailBrackground.EndPoint = new Point(0.5, 1);
-      s_thumbnailBrackground.GradientStops.Add(new GradientStop(startColor.Value, 0.0));
-      s_thumbnailBrackground.GradientStops.Add(new GradientStop(endColor.Value, 1.0));
+      s_thumbnailBackground = new LinearGradientBrush();
+      s_thumbnailBackground.StartPoint = new Point(0.5, 0);
+      s_thumbnailBackground.EndPoint = new Point(0.5, 1);
+      s_thumbnailBackground.GradientStops.Add(new GradientStop(startColor.Value, 0.0));
+      s_thumbnailBackground.GradientStops.Add(new GradientStop(endColor.Value, 1.0));
     }
 
     public LibraryPage() {
@@ -249,7 +249,7 @@ namespace Fennovan.JalsaVel.Pages {
         LibraryThumbnailList.Visibility = Visibility.Visible;
         // If either gradient colour was missing when the static constructor ran, this brush is
         // null and the thumbnail view gets no background.
-        ContentsGrid.Background = s_thumbnailBrackground;
+        ContentsGrid.Background = s_thumbnailBackground;
         LibraryDivider.BorderBrush = App.GetBrush("LibraryDividerBrush");
         LibrarySubTitleTextBox.Foreground = App.GetBrush("LibraryViewTitleBrush");
         LibraryItemNumberLabel.Foreground = App.GetBrush("LibraryViewTitleBrush");
@@ -366,14 +366,14 @@ namespace Fennovan.JalsaVel.Pages {
 
 
     private void ShowOnlineBook(BookLinkRecord bookLinkRecord) {
-      JacPlusLibrary jac = new JacPlusLibrary();
+      JacPlusLibrary jacPlusLibrary = new JacPlusLibrary();
       // The last-read time is saved and the list refreshed before the launch URL is requested, so
       // the link is recorded as read even when no URL comes back.
       bookLinkRecord.LastRead = DateTime.Now;
       BookLinkLibrary bookLinkLib = new BookLinkLibrary();
       bookLinkLib.UpdateBookLink(bookLinkRecord);
       ViewModel.RefreshItems();
-      JacPlusLaunchUrl launchUrl = jac.GetLaunchUrl(bookLinkRecord.Data);
+      JacPlusLaunchUrl launchUrl = jacPlusLibrary.GetLaunchUrl(bookLinkRecord.Data);
 
       if (null == launchUrl)
         return;
@@ -592,11 +592,11 @@ namespace Fennovan.JalsaVel.Pages {
       if (ContentsGrid.ColumnDefinitions[0].Width.Value <= 0.0)
         return;
 
-      GridLengthAnimation expandAnimation = new GridLengthAnimation();
-      expandAnimation.To = new GridLength(0);
-      expandAnimation.From = new GridLength(c_nowReadingPanelSize);
-      expandAnimation.Duration = new TimeSpan(0, 0, 0, 0, AppSettings.LeftPanelAnimationDuration);
-      ContentsGrid.ColumnDefinitions[0].BeginAnimation(ColumnDefinition.WidthProperty, expandAnimation);
+      GridLengthAnimation collapseAnimation = new GridLengthAnimation();
+      collapseAnimation.To = new GridLength(0);
+      collapseAnimation.From = new GridLength(c_nowReadingPanelSize);
+      collapseAnimation.Duration = new TimeSpan(0, 0, 0, 0, AppSettings.LeftPanelAnimationDuration);
+      ContentsGrid.ColumnDefinitions[0].BeginAnimation(ColumnDefinition.WidthProperty, collapseAnimation);
     }
 
     public void ProcessCommandLineArgument(String argument) {
@@ -701,8 +701,7 @@ namespace Fennovan.JalsaVel.Pages {
 
     public void OpenBook(LibraryItem libraryItem) {
 
-      LibraryItemType type = libraryItem.ItemType;
-      switch (type) {
+      switch (libraryItem.ItemType) {
         case LibraryItemType.BookLink:
           BookLinkLibraryItem linkItem = libraryItem as BookLinkLibraryItem;
           if (null == linkItem)
@@ -768,7 +767,7 @@ namespace Fennovan.JalsaVel.Pages {
     private Boolean m_shouldPerformAppStartActivities;
     private const String c_keepAboutDialogButtonValue = "true";
 
-    private static LinearGradientBrush s_thumbnailBrackground;
+    private static LinearGradientBrush s_thumbnailBackground;
     private static ImageSource s_toggleViewThumbnailButtonImage;
     private static ImageSource s_toggleViewListButtonImage;
 
