@@ -28,7 +28,7 @@ namespace Fennovan.JalsaVel.Settings
             fonts.Add(new DefaultFont());
             fonts.AddRange(System.Windows.Media.Fonts.SystemFontFamilies
                 .OrderBy(fontFamily => fontFamily.Source)
-                .Select(fontFamily => (IFont)new SystemFont(fontFamily)));
+                .Select(fontFamily => new SystemFont(fontFamily)));
             s_fonts = fonts.ToArray();
         }
 

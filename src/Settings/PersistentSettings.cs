@@ -148,7 +148,7 @@ namespace Fennovan.JalsaVel.Settings
         /// </summary>
         public DocumentLibraryOrder DocumentOrder
         {
-            get { return (DocumentLibraryOrder)(GetInt(c_documentOrderName) ?? 0); }
+            get { return (DocumentLibraryOrder)(GetInt(c_documentOrderName) ?? (int)DocumentLibraryOrder.ByTitle); }
             set { SaveString(c_documentOrderName, ((int)value).ToString(CultureInfo.InvariantCulture)); }
         }
 

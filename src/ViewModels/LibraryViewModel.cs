@@ -144,7 +144,7 @@ namespace Fennovan.JalsaVel.ViewModels {
                 }
 
                 // Example: page 42 of 200 gives 21; the fraction is truncated, not rounded.
-                long percentage = (long)(((double)LastPageNumber / (double)NowReadingItem.ContentRecord.PrivateData.PageCount) * 100);
+                long percentage = (long)(((double)LastPageNumber / NowReadingItem.ContentRecord.PrivateData.PageCount) * 100);
                 return String.Format(App.GetString("PercentageMask"), percentage);
             }
         }
@@ -274,21 +274,21 @@ namespace Fennovan.JalsaVel.ViewModels {
             {
                 try
                 {
-                    String liberalPath = Path.Combine(Path.GetDirectoryName(path), Path.GetFileNameWithoutExtension(path));
+                    String recordFilename = Path.Combine(Path.GetDirectoryName(path), Path.GetFileNameWithoutExtension(path));
                     // The current now-reading object is reused so its open state is kept instead
                     // of loading a second copy.
-                    if ((Path.GetFileName(liberalPath) == Path.GetFileName(PersistentSettings.Instance.LastDocumentName)) && (NowReadingItem != null))
+                    if ((Path.GetFileName(recordFilename) == Path.GetFileName(PersistentSettings.Instance.LastDocumentName)) && (NowReadingItem != null))
                     {
                         this.m_items.Add(NowReadingItem);
                         m_libraryPage.ResetNoNowReadingBookTextbox(false);
                         continue;
                     }
 
-                    DocumentLibraryItem newLibraryItem = new DocumentLibraryItem(liberalPath);
+                    DocumentLibraryItem newLibraryItem = new DocumentLibraryItem(recordFilename);
                     this.m_items.Add(newLibraryItem);
 					// When there was no now-reading item yet, the freshly loaded record for the
 					// last document becomes it.
-					if (Path.GetFileName(liberalPath) == Path.GetFileName(PersistentSettings.Instance.LastDocumentName))
+					if (Path.GetFileName(recordFilename) == Path.GetFileName(PersistentSettings.Instance.LastDocumentName))
 						NowReadingItem = newLibraryItem;
                 }
                 catch (Exception)
@@ -356,9 +356,9 @@ namespace Fennovan.JalsaVel.ViewModels {
 
             // The dialog service is told about the modal file dialog for as long as it stays open.
             App.Instance.DialogService.NewDialogOpened();
-            bool? shouldStick = openFileDialog.ShowDialog();
+            bool? dialogResult = openFileDialog.ShowDialog();
             App.Instance.DialogService.DialogClosed();
-            if (!shouldStick.HasValue || !shouldStick.Value)
+            if (!dialogResult.HasValue || !dialogResult.Value)
             {
                 // the user didn't make a valid selection, so we just die
                 return;
@@ -427,8 +427,8 @@ namespace Fennovan.JalsaVel.ViewModels {
             OpenFileDialog openFileDialog = new OpenFileDialog();
             openFileDialog.Filter = App.GetString("OpenAscmFileDialogFilter");
 
-            bool? shouldStick = openFileDialog.ShowDialog();
-            if (!shouldStick.HasValue || !shouldStick.Value) {
+            bool? dialogResult = openFileDialog.ShowDialog();
+            if (!dialogResult.HasValue || !dialogResult.Value) {
                 // the user didn't make a valid selection, so we just die
                 return;
             }

@@ -402,7 +402,7 @@ namespace Fennovan.JalsaVel.ViewModels
             {
                 if (m_permissionSet == null || m_permissionSet.PermissionsDescriptions == null)
                     return null;
-                return (from string s in m_permissionSet.PermissionsDescriptions
+                return (from s in m_permissionSet.PermissionsDescriptions
                        select s.Insert(0, "• ")).ToArray();
             }
         }
@@ -769,8 +769,8 @@ namespace Fennovan.JalsaVel.ViewModels
             // record analytics event
             try
             {
-                HighlightAnalyticsEvent hail = new HighlightAnalyticsEvent(HighlightEventType.Delete, ann, Document, m_libraryItem);
-                JalsaVel.SyncAndAnalytics.AnalyticsEngine.Instance.AddAnalyticsEvent(hail);
+                HighlightAnalyticsEvent highlightEvent = new HighlightAnalyticsEvent(HighlightEventType.Delete, ann, Document, m_libraryItem);
+                JalsaVel.SyncAndAnalytics.AnalyticsEngine.Instance.AddAnalyticsEvent(highlightEvent);
             }
             catch (Exception)
             {
@@ -795,10 +795,10 @@ namespace Fennovan.JalsaVel.ViewModels
                 PrintDialog dialog = new PrintDialog();
                 dialog.UserPageRangeEnabled = true;
 
-                bool? showDialog = dialog.ShowDialog();
+                bool? dialogResult = dialog.ShowDialog();
                 // A cancelled dialog yields false and a closed one can yield null; either way
                 // nothing is printed and no print permission is used.
-                if (showDialog == null || (bool)!showDialog)
+                if (dialogResult == null || (bool)!dialogResult)
                     return;
                 
                 int startRange;
@@ -1023,8 +1023,8 @@ namespace Fennovan.JalsaVel.ViewModels
             // record analytics event
             try
             {
-                HighlightAnalyticsEvent hail = new HighlightAnalyticsEvent(HighlightEventType.Add, newAnnotation, Document, m_libraryItem);
-                JalsaVel.SyncAndAnalytics.AnalyticsEngine.Instance.AddAnalyticsEvent(hail);
+                HighlightAnalyticsEvent highlightEvent = new HighlightAnalyticsEvent(HighlightEventType.Add, newAnnotation, Document, m_libraryItem);
+                JalsaVel.SyncAndAnalytics.AnalyticsEngine.Instance.AddAnalyticsEvent(highlightEvent);
             }
             catch (Exception)
             {
@@ -1683,8 +1683,8 @@ namespace Fennovan.JalsaVel.ViewModels
         /// </summary>        
         public void RegisterDocumentAnalyticsEvent(bool didStartReading)
         {            
-            DocumentReadAnalyticsEvent collectEvent = new DocumentReadAnalyticsEvent(didStartReading, m_libraryItem);
-            JalsaVel.SyncAndAnalytics.AnalyticsEngine.Instance.AddAnalyticsEvent(collectEvent);            
+            DocumentReadAnalyticsEvent readEvent = new DocumentReadAnalyticsEvent(didStartReading, m_libraryItem);
+            JalsaVel.SyncAndAnalytics.AnalyticsEngine.Instance.AddAnalyticsEvent(readEvent);            
         }
 
         /// <summary>
@@ -1695,8 +1695,8 @@ namespace Fennovan.JalsaVel.ViewModels
         {
             try
             {
-                HighlightAnalyticsEvent hail = new HighlightAnalyticsEvent(HighlightEventType.Update, updatedAnnotation, Document, m_libraryItem);
-                JalsaVel.SyncAndAnalytics.AnalyticsEngine.Instance.AddAnalyticsEvent(hail);
+                HighlightAnalyticsEvent highlightEvent = new HighlightAnalyticsEvent(HighlightEventType.Update, updatedAnnotation, Document, m_libraryItem);
+                JalsaVel.SyncAndAnalytics.AnalyticsEngine.Instance.AddAnalyticsEvent(highlightEvent);
             }
             catch (Exception)
             {
